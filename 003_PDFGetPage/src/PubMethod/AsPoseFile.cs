@@ -1,0 +1,65 @@
+using PubMethod;
+using System;
+using System.Net.Mime;
+
+namespace PubMethod
+{
+    public class AsPoseFile
+    {
+        public Aspose.Pdf.Document pdfFile = new Aspose.Pdf.Document();
+        public Aspose.Words.Document wordFile = new Aspose.Words.Document();
+        public AsPoseFile(string filesPath, string iniPath,string filepwd, out bool ifopen)
+        {
+            ifopen = false;
+            bool ifini = string.IsNullOrEmpty(iniPath);//未使用ini文件
+            if (!System.IO.File.Exists(filesPath) && !ifini)//未使用ini文件
+            {
+                return;
+            }
+            try
+            {
+                System.IO.FileStream tempFileStream = new System.IO.FileStream(filesPath, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite);
+                #region 判断是否是pdf，进行不同方式
+                switch (System.IO.Path.GetExtension(filesPath).ToLower())
+                {
+                    case ".pdf":
+                        pdfFile = GetPDF(tempFileStream, filepwd);//此处用到filePwd
+                        wordFile = null;
+                        ifopen = true;
+                        break;
+                    case ".doc":
+                    case ".docx":
+                    case ".wps":
+                        pdfFile = null;
+                        wordFile = GetWord(tempFileStream);
+                        ifopen = true;
+                        break;
+                    default:
+                        break;
+                }
+                #endregion
+            }
+            catch
+            {
+            }
+        }
+
+        /// <summary>
+        ///  打开PDF文档。
+        /// </summary>
+        /// <param name="filesPath"></param>
+        /// <param name="filePwd"></param>
+        /// <returns></returns>
+        internal Aspose.Pdf.Document GetPDF(System.IO.Stream filesPath, string filePwd)
+        {
+            Aspose.Pdf.Document pdfDoc = new Aspose.Pdf.Document(filesPath, (string.IsNullOrEmpty(filePwd) ? "" : filePwd));
+            return pdfDoc;
+        }
+
+        internal Aspose.Words.Document GetWord(System.IO.Stream filesPath)
+        {
+            Aspose.Words.Document wordDoc = new Aspose.Words.Document(filesPath);
+            return wordDoc;
+        }
+    }
+}
