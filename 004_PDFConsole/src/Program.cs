@@ -3,7 +3,6 @@ using System.Drawing;
 using System.IO;
 
 using Aspose.Pdf;
-using Aspose.Pdf.Facades;
 
 namespace PDFConsole
 {

@@ -4,7 +4,7 @@ using Aspose.Pdf;
 using System.IO;
 using System.Drawing;
 using System.Drawing.Imaging;
-using Common;
+using Define = Common.Define;
 using System.Drawing.Drawing2D;
 using System.Drawing.Text;
 using Rectangle = System.Drawing.Rectangle;

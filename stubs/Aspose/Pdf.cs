@@ -1,0 +1,354 @@
+// Stand-in for Aspose.Pdf (a paid library no registry here serves): only the members this suite
+// calls, written from its callers. PDF work is done by PDFsharp 6.2.4; pictures drawn on pages
+// are prepared with System.Drawing.
+using System;
+using System.Collections.Generic;
+using System.Drawing.Imaging;
+using System.IO;
+using PdfSharp.Drawing;
+using PdfSharp.Pdf;
+using PdfSharp.Pdf.Advanced;
+using PdfSharp.Pdf.IO;
+
+namespace Aspose.Pdf
+{
+    /// <summary>Always refuses: no licence is made or looked for.</summary>
+    public class License
+    {
+        public void SetLicense(string licenseName)
+        {
+            throw new InvalidOperationException("No Aspose licence is available: " + licenseName);
+        }
+    }
+
+    public enum Rotation { None, on90, on180, on270 }
+
+    public class Point
+    {
+        public Point(double x, double y) { X = x; Y = y; }
+        public double X { get; set; }
+        public double Y { get; set; }
+    }
+
+    public class Rectangle
+    {
+        public Rectangle(double llx, double lly, double urx, double ury) { LLX = llx; LLY = lly; URX = urx; URY = ury; }
+        public double LLX { get; }
+        public double LLY { get; }
+        public double URX { get; }
+        public double URY { get; }
+        public double Width { get { return URX - LLX; } }
+        public double Height { get { return URY - LLY; } }
+    }
+
+    public class Document : IDisposable
+    {
+        internal PdfDocument Pdf;
+        internal readonly string password = "";
+
+        public Document()
+        {
+            Pdf = new PdfDocument();
+            Pages = new PageCollection(this);
+        }
+
+        public Document(string filename) : this(filename, "") { }
+
+        public Document(string filename, string password) : this(new MemoryStream(File.ReadAllBytes(filename)), password) { }
+
+        public Document(Stream input) : this(input, "") { }
+
+        /// <summary>The stream is read whole here, so the caller may close it at once.</summary>
+        public Document(Stream input, string password)
+        {
+            this.password = password ?? "";
+            Pdf = Open(ReadAll(input), this.password);
+            Pages = new PageCollection(this);
+        }
+
+        public PageCollection Pages { get; }
+
+        public void Save(string outputFileName)
+        {
+            File.WriteAllBytes(outputFileName, ToBytes());
+        }
+
+        public void Save(Stream output)
+        {
+            byte[] bytes = ToBytes();
+            output.Write(bytes, 0, bytes.Length);
+        }
+
+        /// <summary>
+        /// The document as it would be saved now. PDFsharp saves a document only once, so it is
+        /// opened again from those bytes and stays usable.
+        /// </summary>
+        internal byte[] ToBytes()
+        {
+            using (MemoryStream ms = new MemoryStream())
+            {
+                Pdf.Save(ms, false);
+                byte[] bytes = ms.ToArray();
+                Pdf = Open(bytes, password);
+                return bytes;
+            }
+        }
+
+        public void FreeMemory() { }
+
+        public void Dispose() { }
+
+        /// <summary>
+        /// Opens for changes. PDFsharp changes an encrypted file only with its owner password; with
+        /// the user password the pages are copied into a new, unencrypted document instead.
+        /// </summary>
+        private static PdfDocument Open(byte[] bytes, string password)
+        {
+            try
+            {
+                return PdfReader.Open(new MemoryStream(bytes), password, PdfDocumentOpenMode.Modify);
+            }
+            catch (PdfReaderException) when (password.Length > 0)
+            {
+                PdfDocument source = PdfReader.Open(new MemoryStream(bytes), password, PdfDocumentOpenMode.Import);
+                PdfDocument copy = new PdfDocument();
+                foreach (PdfPage page in source.Pages)
+                {
+                    copy.AddPage(page);
+                }
+                return copy;
+            }
+        }
+
+        internal static byte[] ReadAll(Stream input)
+        {
+            if (input.CanSeek)
+            {
+                input.Position = 0;
+            }
+            MemoryStream ms = new MemoryStream();
+            input.CopyTo(ms);
+            return ms.ToArray();
+        }
+    }
+
+    /// <summary>1-based, as the callers index it.</summary>
+    public class PageCollection
+    {
+        private readonly Document owner;
+
+        internal PageCollection(Document owner) { this.owner = owner; }
+
+        public int Count { get { return owner.Pdf.PageCount; } }
+
+        public Page this[int index] { get { return new Page(owner, index - 1); } }
+
+        /// <summary>Adds a copy of a page of another document, with its rotation and content.</summary>
+        public Page Add(Page page)
+        {
+            PdfDocument source = PdfReader.Open(new MemoryStream(page.Owner.ToBytes()), page.Owner.password, PdfDocumentOpenMode.Import);
+            owner.Pdf.AddPage(source.Pages[page.Index]);
+            return this[Count];
+        }
+
+        /// <summary>Removes every page.</summary>
+        public void Delete()
+        {
+            while (owner.Pdf.PageCount > 0)
+            {
+                owner.Pdf.Pages.RemoveAt(0);
+            }
+        }
+    }
+
+    public class Page : IDisposable
+    {
+        internal Page(Document owner, int index)
+        {
+            Owner = owner;
+            Index = index;
+            Artifacts = new ArtifactCollection(this);
+            Resources = new Resources(this);
+        }
+
+        internal Document Owner { get; }
+
+        /// <summary>0-based place in the owner, which outlives the owner being saved and reopened.</summary>
+        internal int Index { get; }
+
+        internal PdfPage PdfPage { get { return Owner.Pdf.Pages[Index]; } }
+
+        public Rectangle BleedBox
+        {
+            get
+            {
+                PdfRectangle box = PdfPage.MediaBox;
+                return new Rectangle(box.X1, box.Y1, box.X2, box.Y2);
+            }
+        }
+
+        public Rotation Rotate
+        {
+            get { return (Rotation)((((PdfPage.Rotate % 360) + 360) % 360) / 90); }
+            set { PdfPage.Rotate = (int)value * 90; }
+        }
+
+        public ArtifactCollection Artifacts { get; }
+
+        public Resources Resources { get; }
+
+        public void AddStamp(ImageStamp stamp)
+        {
+            DrawImage(stamp.ImageBytes, stamp.XIndent, stamp.YIndent, stamp.Width, stamp.Height, stamp.Opacity);
+        }
+
+        /// <summary>
+        /// Draws a picture with its lower-left corner at x, y in page space (y grows upward), as
+        /// width x height points (0 means the picture's pixel size), at the given opacity.
+        /// </summary>
+        internal void DrawImage(byte[] image, double x, double y, double width, double height, double opacity)
+        {
+            using (System.Drawing.Bitmap source = new System.Drawing.Bitmap(new MemoryStream(image)))
+            using (System.Drawing.Bitmap faded = new System.Drawing.Bitmap(source.Width, source.Height, PixelFormat.Format32bppArgb))
+            {
+                using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(faded))
+                using (ImageAttributes attributes = new ImageAttributes())
+                {
+                    ColorMatrix matrix = new ColorMatrix();
+                    matrix.Matrix33 = (float)Math.Max(0, Math.Min(1, opacity));
+                    attributes.SetColorMatrix(matrix);
+                    g.DrawImage(source, new System.Drawing.Rectangle(0, 0, source.Width, source.Height), 0, 0, source.Width, source.Height, System.Drawing.GraphicsUnit.Pixel, attributes);
+                }
+                MemoryStream png = new MemoryStream();
+                faded.Save(png, ImageFormat.Png);
+                png.Position = 0;
+                double w = width > 0 ? width : source.Width;
+                double h = height > 0 ? height : source.Height;
+                PdfRectangle box = PdfPage.MediaBox;
+                using (PdfSharp.Drawing.XImage ximage = PdfSharp.Drawing.XImage.FromStream(png))
+                using (XGraphics gfx = XGraphics.FromPdfPage(PdfPage, XGraphicsPdfPageOptions.Append))
+                {
+                    // XGraphics counts y down from the top of the page.
+                    gfx.DrawImage(ximage, x - box.X1, box.Y2 - y - h, w, h);
+                }
+            }
+        }
+
+        public void FreeMemory() { }
+
+        public void Dispose() { }
+    }
+
+    public class ImageStamp
+    {
+        internal byte[] ImageBytes;
+
+        public ImageStamp(string imageFile) { ImageBytes = File.ReadAllBytes(imageFile); }
+
+        /// <summary>The stream is read from its start, wherever its position stands.</summary>
+        public ImageStamp(Stream image) { ImageBytes = Document.ReadAll(image); }
+
+        public bool Background { get; set; }
+        public double XIndent { get; set; }
+        public double YIndent { get; set; }
+        public double Width { get; set; }
+        public double Height { get; set; }
+        public double Opacity { get; set; } = 1;
+
+        public Stream Image { get { return new MemoryStream(ImageBytes); } }
+    }
+
+    public class WatermarkArtifact
+    {
+        internal byte[] ImageBytes;
+
+        public Point Position { get; set; } = new Point(0, 0);
+
+        public void SetImage(string imageFile) { ImageBytes = File.ReadAllBytes(imageFile); }
+
+        public void SetImage(Stream image) { ImageBytes = Document.ReadAll(image); }
+    }
+
+    public class ArtifactCollection
+    {
+        private readonly Page page;
+
+        internal ArtifactCollection(Page page) { this.page = page; }
+
+        /// <summary>Draws the artifact's picture with its lower-left corner at Position, one point a pixel.</summary>
+        public void Add(WatermarkArtifact artifact)
+        {
+            page.DrawImage(artifact.ImageBytes, artifact.Position.X, artifact.Position.Y, 0, 0, 1);
+        }
+    }
+
+    public class Resources
+    {
+        private readonly Page page;
+
+        internal Resources(Page page) { this.page = page; }
+
+        public XImageCollection Images { get { return new XImageCollection(page); } }
+    }
+
+    /// <summary>The page's image XObjects, 1-based.</summary>
+    public class XImageCollection
+    {
+        private readonly Page page;
+        private readonly List<string> names = new List<string>();
+        private readonly PdfDictionary xobjects;
+
+        internal XImageCollection(Page page)
+        {
+            this.page = page;
+            xobjects = page.PdfPage.Resources.Elements.GetDictionary("/XObject");
+            if (xobjects == null)
+            {
+                return;
+            }
+            foreach (string key in xobjects.Elements.Keys)
+            {
+                PdfDictionary item = xobjects.Elements.GetDictionary(key);
+                if (item != null && item.Elements.GetName("/Subtype") == "/Image")
+                {
+                    names.Add(key);
+                }
+            }
+        }
+
+        public int Count { get { return names.Count; } }
+
+        public XImage this[int index]
+        {
+            get { return new XImage(names[index - 1].TrimStart('/'), xobjects.Elements.GetDictionary(names[index - 1])); }
+        }
+
+        /// <summary>Puts the given picture in the place of image number index.</summary>
+        public void Replace(int index, Stream image)
+        {
+            using (PdfSharp.Drawing.XImage ximage = PdfSharp.Drawing.XImage.FromStream(new MemoryStream(Document.ReadAll(image))))
+            {
+                PdfImage replacement = new PdfImage(page.Owner.Pdf, ximage);
+                page.Owner.Pdf.Internals.AddObject(replacement);
+                xobjects.Elements.SetReference(names[index - 1], replacement);
+            }
+        }
+    }
+
+    public class XImage
+    {
+        internal readonly PdfDictionary Dictionary;
+
+        internal XImage(string name, PdfDictionary dictionary)
+        {
+            Name = name;
+            Dictionary = dictionary;
+        }
+
+        public string Name { get; }
+
+        public int Width { get { return Dictionary.Elements.GetInteger("/Width"); } }
+
+        public int Height { get { return Dictionary.Elements.GetInteger("/Height"); } }
+    }
+}
