@@ -8,6 +8,7 @@ using System.IO;
 using PdfSharp.Drawing;
 using PdfSharp.Pdf;
 using PdfSharp.Pdf.Advanced;
+using PdfSharp.Pdf.Annotations;
 using PdfSharp.Pdf.IO;
 
 namespace Aspose.Pdf
@@ -92,6 +93,12 @@ namespace Aspose.Pdf
                 Pdf = Open(bytes, password);
                 return bytes;
             }
+        }
+
+        /// <summary>Saves as a Word or Excel file; written in the office-formats work.</summary>
+        public void Save(Stream output, SaveOptions options)
+        {
+            throw new NotSupportedException("Saving a PDF as " + options.GetType().Name + " is not available yet.");
         }
 
         public void FreeMemory() { }
@@ -196,6 +203,8 @@ namespace Aspose.Pdf
         public ArtifactCollection Artifacts { get; }
 
         public Resources Resources { get; }
+
+        public Annotations.AnnotationCollection Annotations { get { return new Annotations.AnnotationCollection(PdfPage); } }
 
         public void AddStamp(ImageStamp stamp)
         {
@@ -350,5 +359,128 @@ namespace Aspose.Pdf
         public int Width { get { return Dictionary.Elements.GetInteger("/Width"); } }
 
         public int Height { get { return Dictionary.Elements.GetInteger("/Height"); } }
+
+        public void Save(Stream stream, ImageFormat format)
+        {
+            using (System.Drawing.Bitmap bmp = ToBitmap(Dictionary))
+            {
+                bmp.Save(stream, format);
+            }
+        }
+
+        /// <summary>
+        /// Decodes an image XObject: JPEG data as it is, other data unfiltered as 8-bit RGB, CMYK
+        /// or grey samples.
+        /// </summary>
+        internal static System.Drawing.Bitmap ToBitmap(PdfDictionary image)
+        {
+            if (image.Elements["/Filter"]?.ToString().Contains("/DCTDecode") == true)
+            {
+                return new System.Drawing.Bitmap(new MemoryStream(image.Stream.Value));
+            }
+            int width = image.Elements.GetInteger("/Width");
+            int height = image.Elements.GetInteger("/Height");
+            byte[] data = image.Stream.UnfilteredValue;
+            int components = data.Length / (width * height);
+            System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(width, height, PixelFormat.Format24bppRgb);
+            for (int y = 0; y < height; y++)
+            {
+                for (int x = 0; x < width; x++)
+                {
+                    int i = (y * width + x) * components;
+                    System.Drawing.Color color = components >= 4
+                        ? System.Drawing.Color.FromArgb(255 - Math.Min(255, data[i] + data[i + 3]), 255 - Math.Min(255, data[i + 1] + data[i + 3]), 255 - Math.Min(255, data[i + 2] + data[i + 3]))
+                        : components == 3 ? System.Drawing.Color.FromArgb(data[i], data[i + 1], data[i + 2]) : System.Drawing.Color.FromArgb(data[i], data[i], data[i]);
+                    bmp.SetPixel(x, y, color);
+                }
+            }
+            return bmp;
+        }
+    }
+
+    public abstract class SaveOptions { }
+
+    public class DocSaveOptions : SaveOptions
+    {
+        public enum DocFormat { Doc, DocX }
+
+        public enum RecognitionMode { Textbox, Flow, EnhancedFlow }
+
+        public DocFormat Format { get; set; }
+        public bool RecognizeBullets { get; set; }
+        public bool AddReturnToLineEnd { get; set; }
+        public bool TryMergeAdjacentSameBackgroundImages { get; set; }
+        public RecognitionMode Mode { get; set; }
+        public int ImageResolutionX { get; set; }
+        public int ImageResolutionY { get; set; }
+    }
+
+    public class ExcelSaveOptions : SaveOptions
+    {
+        public bool UniformWorksheets { get; set; }
+        public bool MinimizeTheNumberOfWorksheets { get; set; }
+    }
+}
+
+namespace Aspose.Pdf.Annotations
+{
+    public class Annotation
+    {
+        internal Annotation(PdfAnnotation annotation) { PdfAnnotation = annotation; }
+
+        internal PdfAnnotation PdfAnnotation { get; }
+    }
+
+    public class StampAnnotation : Annotation
+    {
+        internal StampAnnotation(PdfAnnotation annotation) : base(annotation) { }
+
+        /// <summary>The first picture of the stamp's appearance, as PNG; null when it shows none.</summary>
+        public Stream Image
+        {
+            get
+            {
+                PdfDictionary appearance = PdfAnnotation.Elements.GetDictionary("/AP")?.Elements.GetDictionary("/N");
+                PdfDictionary xobjects = appearance?.Elements.GetDictionary("/Resources")?.Elements.GetDictionary("/XObject");
+                if (xobjects == null)
+                {
+                    return null;
+                }
+                foreach (string key in xobjects.Elements.Keys)
+                {
+                    PdfDictionary item = xobjects.Elements.GetDictionary(key);
+                    if (item != null && item.Elements.GetName("/Subtype") == "/Image")
+                    {
+                        MemoryStream png = new MemoryStream();
+                        using (System.Drawing.Bitmap bmp = XImage.ToBitmap(item))
+                        {
+                            bmp.Save(png, ImageFormat.Png);
+                        }
+                        png.Position = 0;
+                        return png;
+                    }
+                }
+                return null;
+            }
+        }
+    }
+
+    /// <summary>The page's annotations, 1-based.</summary>
+    public class AnnotationCollection
+    {
+        private readonly PdfPage page;
+
+        internal AnnotationCollection(PdfPage page) { this.page = page; }
+
+        public int Count { get { return page.Annotations.Count; } }
+
+        public Annotation this[int index]
+        {
+            get
+            {
+                PdfAnnotation annotation = page.Annotations[index - 1];
+                return annotation.Elements.GetName("/Subtype") == "/Stamp" ? new StampAnnotation(annotation) : new Annotation(annotation);
+            }
+        }
     }
 }

@@ -49,8 +49,11 @@ namespace Toolkit.Tests
             }
         }
 
-        /// <summary>Writes an A4 PDF of pageCount pages, each with the line "Page N text" in Helvetica.</summary>
-        public static string MakePdf(string path, int pageCount)
+        /// <summary>
+        /// Writes an A4 PDF of pageCount pages, each with the line "Page N text" in Helvetica,
+        /// page i turned by rotations[i] degrees where given.
+        /// </summary>
+        public static string MakePdf(string path, int pageCount, params int[] rotations)
         {
             List<string> objects = new List<string>
             {
@@ -61,7 +64,7 @@ namespace Toolkit.Tests
             for (int i = 0; i < pageCount; i++)
             {
                 string content = "BT /F1 36 Tf 72 700 Td (Page " + (i + 1) + " text) Tj ET";
-                objects.Add("<< /Type /Page /Parent 2 0 R /MediaBox [0 0 595 842] /Resources << /Font << /F1 3 0 R >> >> /Contents " + (5 + 2 * i) + " 0 R >>");
+                objects.Add("<< /Type /Page /Parent 2 0 R /Rotate " + (i < rotations.Length ? rotations[i] : 0) + " /MediaBox [0 0 595 842] /Resources << /Font << /F1 3 0 R >> >> /Contents " + (5 + 2 * i) + " 0 R >>");
                 objects.Add("<< /Length " + content.Length + " >>\nstream\n" + content + "\nendstream");
             }
             StringBuilder pdf = new StringBuilder("%PDF-1.4\n");
@@ -127,6 +130,25 @@ namespace Toolkit.Tests
                 }
             }
             return n;
+        }
+
+        /// <summary>The text of a PDF as poppler's pdftotext reads it, pages split by form feeds.</summary>
+        public static string PdfText(string pdf)
+        {
+            using (Process process = Process.Start(new ProcessStartInfo("pdftotext", "-enc UTF-8 \"" + pdf + "\" -") { UseShellExecute = false, RedirectStandardOutput = true }))
+            {
+                string text = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                return text;
+            }
+        }
+
+        public static int[] Rotations(string pdf)
+        {
+            using (PdfSharp.Pdf.PdfDocument doc = PdfSharp.Pdf.IO.PdfReader.Open(pdf, PdfSharp.Pdf.IO.PdfDocumentOpenMode.Import))
+            {
+                return doc.Pages.Cast<PdfSharp.Pdf.PdfPage>().Select(p => p.Rotate).ToArray();
+            }
         }
 
         public static bool Reddish(Color c) { return c.R > 150 && c.G < 200 && c.R - c.G > 60 && c.R - c.B > 60; }

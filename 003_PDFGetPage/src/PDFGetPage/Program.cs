@@ -558,7 +558,8 @@ namespace PDFGetPage
                 {
                     using (StreamWriter streamwriter = new StreamWriter(filestream, new UTF8Encoding(false)))
                     {
-                        streamwriter.Write(strAppendText.ToString());
+                        // INI files keep Windows line ends, which their readers split on, under Mono too.
+                        streamwriter.Write(Regex.Replace(strAppendText.ToString(), "\r?\n", "\r\n"));
                         streamwriter.Flush();
                         streamwriter.Close();
                         streamwriter.Dispose();

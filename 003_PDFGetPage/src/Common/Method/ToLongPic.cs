@@ -8,7 +8,7 @@ using System.Linq;
 using System.Text;
 using System;
 
-namespace PDFGetPage
+namespace Common.Method
 {
     public class ToLongPic
     {
@@ -268,7 +268,7 @@ namespace PDFGetPage
             string temp = !string.IsNullOrEmpty(path) ? path : AppDomain.CurrentDomain.BaseDirectory;
             for (int i = 0; i < num; i++)
             {
-                temp = temp.Substring(0, temp.LastIndexOf("\\"));
+                temp = temp.Substring(0, temp.LastIndexOfAny(new[] { '\\', '/' }));
             }
             return temp;
         }
