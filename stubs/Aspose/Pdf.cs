@@ -3,8 +3,11 @@
 // are prepared with System.Drawing.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
 using PdfSharp.Drawing;
 using PdfSharp.Pdf;
 using PdfSharp.Pdf.Advanced;
@@ -95,10 +98,79 @@ namespace Aspose.Pdf
             }
         }
 
-        /// <summary>Saves as a Word or Excel file; written in the office-formats work.</summary>
+        public void Save(string outputFileName, SaveOptions options)
+        {
+            using (FileStream fs = new FileStream(outputFileName, FileMode.Create, FileAccess.Write))
+            {
+                Save(fs, options);
+            }
+        }
+
+        /// <summary>
+        /// Word: the pages' text, a paragraph a line, each page after a page break. Excel: one
+        /// sheet, a row a text line of the layout, cells split where the line has a gap of two or
+        /// more blanks. PowerPoint: a slide a page, showing the page rendered at 150 dpi.
+        /// </summary>
         public void Save(Stream output, SaveOptions options)
         {
-            throw new NotSupportedException("Saving a PDF as " + options.GetType().Name + " is not available yet.");
+            if (options is DocSaveOptions)
+            {
+                Aspose.Words.Document.FromPages(PageLines(false)).Save(output, Aspose.Words.SaveFormat.Docx);
+            }
+            else if (options is ExcelSaveOptions)
+            {
+                using (ClosedXML.Excel.XLWorkbook book = new ClosedXML.Excel.XLWorkbook())
+                {
+                    ClosedXML.Excel.IXLWorksheet sheet = book.Worksheets.Add("Sheet1");
+                    int row = 1;
+                    foreach (string line in PageLines(true).SelectMany(page => page))
+                    {
+                        string[] cells = Regex.Split(line.Trim(), @"\s{2,}");
+                        for (int column = 0; column < cells.Length; column++)
+                        {
+                            sheet.Cell(row, column + 1).Value = cells[column];
+                        }
+                        row++;
+                    }
+                    book.SaveAs(output);
+                }
+            }
+            else
+            {
+                Devices.PngDevice device = new Devices.PngDevice(new Devices.Resolution(150));
+                List<System.Drawing.Bitmap> pages = Enumerable.Range(1, Pages.Count).Select(n => device.Render(this, n)).ToList();
+                Rectangle box = Pages[1].BleedBox;
+                bool turned = Pages[1].Rotate == Rotation.on90 || Pages[1].Rotate == Rotation.on270;
+                PptxWriter.Write(output, pages, turned ? box.Height : box.Width, turned ? box.Width : box.Height);
+                pages.ForEach(p => p.Dispose());
+            }
+        }
+
+        /// <summary>Each page's non-blank text lines, read by poppler-utils' pdftotext.</summary>
+        private List<List<string>> PageLines(bool layout)
+        {
+            string pdf = Path.Combine(Path.GetTempPath(), "aspose-text-" + Guid.NewGuid().ToString("N") + ".pdf");
+            try
+            {
+                File.WriteAllBytes(pdf, ToBytes());
+                ProcessStartInfo info = new ProcessStartInfo("pdftotext", (layout ? "-layout " : "") + "-enc UTF-8 \"" + pdf + "\" -")
+                {
+                    UseShellExecute = false,
+                    RedirectStandardOutput = true,
+                    StandardOutputEncoding = System.Text.Encoding.UTF8,
+                };
+                using (Process process = Process.Start(info))
+                {
+                    string text = process.StandardOutput.ReadToEnd();
+                    process.WaitForExit();
+                    return text.Split('\f').Take(Pages.Count)
+                        .Select(page => page.Split('\n').Select(l => l.TrimEnd()).Where(l => l.Length > 0).ToList()).ToList();
+                }
+            }
+            finally
+            {
+                File.Delete(pdf);
+            }
         }
 
         public void FreeMemory() { }
@@ -414,6 +486,8 @@ namespace Aspose.Pdf
         public int ImageResolutionX { get; set; }
         public int ImageResolutionY { get; set; }
     }
+
+    public class PptxSaveOptions : SaveOptions { }
 
     public class ExcelSaveOptions : SaveOptions
     {
