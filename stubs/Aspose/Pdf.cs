@@ -48,7 +48,7 @@ namespace Aspose.Pdf
     public class Document : IDisposable
     {
         internal PdfDocument Pdf;
-        internal readonly string password = "";
+        internal string password = "";
 
         public Document()
         {
@@ -173,6 +173,24 @@ namespace Aspose.Pdf
             }
         }
 
+        /// <summary>Saves without encryption from now on.</summary>
+        public void Decrypt()
+        {
+            Pdf.SecurityHandler.SetEncryptionToNoneAndResetPasswords();
+            password = "";
+        }
+
+        public void Encrypt(string userPassword, string ownerPassword, Permissions permissions, CryptoAlgorithm cryptoAlgorithm)
+        {
+            Pdf.SecuritySettings.UserPassword = userPassword;
+            Pdf.SecuritySettings.OwnerPassword = ownerPassword;
+            Pdf.SecuritySettings.PermitPrint = (permissions & Permissions.PrintDocument) != 0;
+            Pdf.SecuritySettings.PermitModifyDocument = (permissions & Permissions.ModifyContent) != 0;
+            Pdf.SecuritySettings.PermitExtractContent = (permissions & Permissions.ExtractContent) != 0;
+            Pdf.SecurityHandler.SetEncryptionToV4UsingAES(true);
+            password = ownerPassword;
+        }
+
         public void FreeMemory() { }
 
         public void Dispose() { }
@@ -230,6 +248,13 @@ namespace Aspose.Pdf
             return this[Count];
         }
 
+        /// <summary>Adds a blank A4 page at the end.</summary>
+        public Page Add()
+        {
+            owner.Pdf.AddPage().MediaBox = new PdfRectangle(new XPoint(0, 0), new XPoint(595, 842));
+            return this[Count];
+        }
+
         /// <summary>Removes every page.</summary>
         public void Delete()
         {
@@ -277,6 +302,11 @@ namespace Aspose.Pdf
         public Resources Resources { get; }
 
         public Annotations.AnnotationCollection Annotations { get { return new Annotations.AnnotationCollection(PdfPage); } }
+
+        public void Accept(Text.TextFragmentAbsorber visitor)
+        {
+            visitor.Visit(this);
+        }
 
         public void AddStamp(ImageStamp stamp)
         {
@@ -469,6 +499,12 @@ namespace Aspose.Pdf
             return bmp;
         }
     }
+
+    [Flags]
+    public enum Permissions { PrintDocument = 4, ModifyContent = 8, ExtractContent = 16 }
+
+    /// <summary>Every document is encrypted with 128-bit AES.</summary>
+    public enum CryptoAlgorithm { AESx128 }
 
     public abstract class SaveOptions { }
 

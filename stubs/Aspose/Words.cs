@@ -393,3 +393,75 @@ namespace Aspose.Words.Rendering
         public System.Drawing.SizeF SizeInPoints { get; }
     }
 }
+
+namespace Aspose.Words.Drawing
+{
+    public enum ShapeType { TextPlainText = 136 }
+    public enum RelativeHorizontalPosition { Margin, Page }
+    public enum RelativeVerticalPosition { Margin, Page }
+    public enum WrapType { None, Inline }
+    public enum VerticalAlignment { None, Top, Center, Bottom }
+    public enum HorizontalAlignment { None, Left, Center, Right }
+
+    public class TextPath
+    {
+        public string Text { get; set; } = "";
+        public string FontFamily { get; set; } = "Arial";
+    }
+
+    public class Fill
+    {
+        public System.Drawing.Color Color { get; set; } = System.Drawing.Color.White;
+    }
+
+    /// <summary>
+    /// A text-path shape (WordArt), written as the VML shape that Word uses for a text watermark.
+    /// Its element is made from the properties when it is added to a paragraph.
+    /// </summary>
+    public class Shape : CompositeNode
+    {
+        private static int count;
+
+        public Shape(Document doc, ShapeType shapeType) : base(doc, null) { }
+
+        public TextPath TextPath { get; } = new TextPath();
+        public Fill Fill { get; } = new Fill();
+        public double Width { get; set; }
+        public double Height { get; set; }
+        public double Rotation { get; set; }
+        public System.Drawing.Color StrokeColor { get; set; } = System.Drawing.Color.Black;
+        public RelativeHorizontalPosition RelativeHorizontalPosition { get; set; }
+        public RelativeVerticalPosition RelativeVerticalPosition { get; set; }
+        public WrapType WrapType { get; set; }
+        public VerticalAlignment VerticalAlignment { get; set; }
+        public HorizontalAlignment HorizontalAlignment { get; set; }
+
+        internal override DocumentFormat.OpenXml.OpenXmlElement Element
+        {
+            get
+            {
+                System.Globalization.CultureInfo invariant = System.Globalization.CultureInfo.InvariantCulture;
+                string style = string.Format(invariant,
+                    "position:absolute;margin-left:0;margin-top:0;width:{0:0.##}pt;height:{1:0.##}pt;rotation:{2:0.##};z-index:-251657216;mso-position-horizontal:{3};mso-position-horizontal-relative:{4};mso-position-vertical:{5};mso-position-vertical-relative:{6}",
+                    Width, Height, ((Rotation % 360) + 360) % 360, HorizontalAlignment.ToString().ToLowerInvariant(), RelativeHorizontalPosition.ToString().ToLowerInvariant(),
+                    VerticalAlignment.ToString().ToLowerInvariant(), RelativeVerticalPosition.ToString().ToLowerInvariant());
+                string xml = "<w:r xmlns:w=\"http://schemas.openxmlformats.org/wordprocessingml/2006/main\" xmlns:v=\"urn:schemas-microsoft-com:vml\" xmlns:o=\"urn:schemas-microsoft-com:office:office\"><w:pict>"
+                    + "<v:shapetype id=\"_x0000_t136\" coordsize=\"21600,21600\" o:spt=\"136\" adj=\"10800\" path=\"m@7,l@8,m@5,21600l@6,21600e\">"
+                    + "<v:formulas><v:f eqn=\"sum #0 0 10800\"/><v:f eqn=\"prod #0 2 1\"/><v:f eqn=\"sum 21600 0 @1\"/><v:f eqn=\"sum 0 0 @2\"/><v:f eqn=\"sum 21600 0 @3\"/>"
+                    + "<v:f eqn=\"if @0 @3 0\"/><v:f eqn=\"if @0 21600 @1\"/><v:f eqn=\"if @0 0 @2\"/><v:f eqn=\"if @0 @4 21600\"/><v:f eqn=\"mid @5 @6\"/><v:f eqn=\"mid @8 @5\"/>"
+                    + "<v:f eqn=\"mid @7 @8\"/><v:f eqn=\"mid @6 @7\"/><v:f eqn=\"sum @6 0 @5\"/></v:formulas>"
+                    + "<v:path textpathok=\"t\" o:connecttype=\"custom\" o:connectlocs=\"@9,0;@10,10800;@11,21600;@12,10800\" o:connectangles=\"270,180,90,0\"/>"
+                    + "<v:textpath on=\"t\" fitshape=\"t\"/><o:lock v:ext=\"edit\" text=\"t\" shapetype=\"t\"/></v:shapetype>"
+                    + "<v:shape id=\"WaterMark" + (++count) + "\" type=\"#_x0000_t136\" style=\"" + style + "\" fillcolor=\"" + Hex(Fill.Color) + "\" stroked=\"t\" strokecolor=\"" + Hex(StrokeColor) + "\">"
+                    + "<v:textpath style=\"font-family:&quot;" + System.Security.SecurityElement.Escape(TextPath.FontFamily) + "&quot;\" string=\"" + System.Security.SecurityElement.Escape(TextPath.Text) + "\"/>"
+                    + "</v:shape></w:pict></w:r>";
+                return new W.Run(xml);
+            }
+        }
+
+        private static string Hex(System.Drawing.Color color)
+        {
+            return "#" + color.R.ToString("X2") + color.G.ToString("X2") + color.B.ToString("X2");
+        }
+    }
+}
