@@ -314,33 +314,54 @@ namespace Aspose.Pdf
         }
 
         /// <summary>
-        /// Draws a picture with its lower-left corner at x, y in page space (y grows upward), as
-        /// width x height points (0 means the picture's pixel size), at the given opacity.
+        /// Draws a picture with its lower-left corner at x, y of the page as it is shown, turned
+        /// by its rotation (y grows upward), upright, as width x height points (0 means the
+        /// picture's pixel size), at the given opacity.
         /// </summary>
         internal void DrawImage(byte[] image, double x, double y, double width, double height, double opacity)
         {
             using (System.Drawing.Bitmap source = new System.Drawing.Bitmap(new MemoryStream(image)))
-            using (System.Drawing.Bitmap faded = new System.Drawing.Bitmap(source.Width, source.Height, PixelFormat.Format32bppArgb))
             {
-                using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(faded))
-                using (ImageAttributes attributes = new ImageAttributes())
-                {
-                    ColorMatrix matrix = new ColorMatrix();
-                    matrix.Matrix33 = (float)Math.Max(0, Math.Min(1, opacity));
-                    attributes.SetColorMatrix(matrix);
-                    g.DrawImage(source, new System.Drawing.Rectangle(0, 0, source.Width, source.Height), 0, 0, source.Width, source.Height, System.Drawing.GraphicsUnit.Pixel, attributes);
-                }
-                MemoryStream png = new MemoryStream();
-                faded.Save(png, ImageFormat.Png);
-                png.Position = 0;
                 double w = width > 0 ? width : source.Width;
                 double h = height > 0 ? height : source.Height;
                 PdfRectangle box = PdfPage.MediaBox;
-                using (PdfSharp.Drawing.XImage ximage = PdfSharp.Drawing.XImage.FromStream(png))
-                using (XGraphics gfx = XGraphics.FromPdfPage(PdfPage, XGraphicsPdfPageOptions.Append))
+                double pageWidth = box.Width, pageHeight = box.Height;
+                // The shown place in unturned page space, and the picture turned back against the page.
+                double left = x, bottom = y, drawWidth = w, drawHeight = h;
+                switch (Rotate)
                 {
-                    // XGraphics counts y down from the top of the page.
-                    gfx.DrawImage(ximage, x - box.X1, box.Y2 - y - h, w, h);
+                    case Rotation.on90:
+                        source.RotateFlip(System.Drawing.RotateFlipType.Rotate270FlipNone);
+                        left = pageWidth - y - h; bottom = x; drawWidth = h; drawHeight = w;
+                        break;
+                    case Rotation.on180:
+                        source.RotateFlip(System.Drawing.RotateFlipType.Rotate180FlipNone);
+                        left = pageWidth - x - w; bottom = pageHeight - y - h;
+                        break;
+                    case Rotation.on270:
+                        source.RotateFlip(System.Drawing.RotateFlipType.Rotate90FlipNone);
+                        left = y; bottom = pageHeight - x - w; drawWidth = h; drawHeight = w;
+                        break;
+                }
+                using (System.Drawing.Bitmap faded = new System.Drawing.Bitmap(source.Width, source.Height, PixelFormat.Format32bppArgb))
+                {
+                    using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(faded))
+                    using (ImageAttributes attributes = new ImageAttributes())
+                    {
+                        ColorMatrix matrix = new ColorMatrix();
+                        matrix.Matrix33 = (float)Math.Max(0, Math.Min(1, opacity));
+                        attributes.SetColorMatrix(matrix);
+                        g.DrawImage(source, new System.Drawing.Rectangle(0, 0, source.Width, source.Height), 0, 0, source.Width, source.Height, System.Drawing.GraphicsUnit.Pixel, attributes);
+                    }
+                    MemoryStream png = new MemoryStream();
+                    faded.Save(png, ImageFormat.Png);
+                    png.Position = 0;
+                    using (PdfSharp.Drawing.XImage ximage = PdfSharp.Drawing.XImage.FromStream(png))
+                    using (XGraphics gfx = XGraphics.FromPdfPage(PdfPage, XGraphicsPdfPageOptions.Append))
+                    {
+                        // XGraphics counts y down from the top of the page.
+                        gfx.DrawImage(ximage, left, pageHeight - bottom - drawHeight, drawWidth, drawHeight);
+                    }
                 }
             }
         }

@@ -33,7 +33,7 @@ namespace Toolkit.Tests
                         Assert.Equal(0, orange);
                 }
             }
-            Assert.Equal(-1 & 255, Run("PDFConsole.exe", Path.Combine(dir, "none.pdf"), "", image, output).Exit);
+            Assert.Equal(255, Run("PDFConsole.exe", Path.Combine(dir, "none.pdf"), "", image, output).Exit);
         }
 
         [Fact]

@@ -134,13 +134,7 @@ namespace Toolkit.Tests
         public void AsPoseFileOpensPdfWithItsPasswordAndWordFiles()
         {
             string dir = NewFolder();
-            string locked = Path.Combine(dir, "locked.pdf");
-            using (PdfSharp.Pdf.PdfDocument doc = PdfSharp.Pdf.IO.PdfReader.Open(MakePdf(Path.Combine(dir, "in.pdf"), 3), PdfSharp.Pdf.IO.PdfDocumentOpenMode.Modify))
-            {
-                doc.SecuritySettings.UserPassword = "secret";
-                doc.SecuritySettings.OwnerPassword = "owner";
-                doc.Save(locked);
-            }
+            string locked = MakeLockedPdf(dir, 3);
             string docx = Path.Combine(dir, "in.docx");
             new Aspose.Words.Document().Save(docx);
 

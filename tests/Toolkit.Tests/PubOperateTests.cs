@@ -94,13 +94,7 @@ namespace Toolkit.Tests
         public void DecodeRemovesThePasswordOrSetsTheNewOne()
         {
             string dir = NewFolder();
-            string locked = Path.Combine(dir, "locked.pdf");
-            using (PdfSharp.Pdf.PdfDocument doc = PdfSharp.Pdf.IO.PdfReader.Open(MakePdf(Path.Combine(dir, "in.pdf"), 2), PdfSharp.Pdf.IO.PdfDocumentOpenMode.Modify))
-            {
-                doc.SecuritySettings.UserPassword = "secret";
-                doc.SecuritySettings.OwnerPassword = "owner";
-                doc.Save(locked);
-            }
+            string locked = MakeLockedPdf(dir, 2);
             OperPdf oper = new OperPdf();
 
             Assert.Equal(0, oper.Decode(locked, Path.Combine(dir, "open.pdf"), "owner", ""));

@@ -85,6 +85,19 @@ namespace Toolkit.Tests
             return path;
         }
 
+        /// <summary>dir/locked.pdf: pageCount pages, user password "secret", owner password "owner".</summary>
+        public static string MakeLockedPdf(string dir, int pageCount)
+        {
+            string locked = Path.Combine(dir, "locked.pdf");
+            using (PdfSharp.Pdf.PdfDocument doc = PdfSharp.Pdf.IO.PdfReader.Open(MakePdf(Path.Combine(dir, "in.pdf"), pageCount), PdfSharp.Pdf.IO.PdfDocumentOpenMode.Modify))
+            {
+                doc.SecuritySettings.UserPassword = "secret";
+                doc.SecuritySettings.OwnerPassword = "owner";
+                doc.Save(locked);
+            }
+            return locked;
+        }
+
         public static string MakeImage(string path, int width, int height, Color color)
         {
             using (Bitmap bmp = new Bitmap(width, height))

@@ -71,6 +71,29 @@ namespace Toolkit.Tests
         }
 
         [Fact]
+        public void TextWatermarkCellsFollowThePageAsShownWhenItIsTurned()
+        {
+            string dir = NewFolder();
+            string pdf = MakePdf(Path.Combine(dir, "in.pdf"), 2, 90, 270);
+            string output = Path.Combine(dir, "out.pdf");
+
+            Assert.Equal(0, Run("PDFwatermark.exe", pdf, "", output, "", "1", "CORNER", "DejaVu Sans", "30", "#FF0000", "1", "100", "0").Exit);
+
+            for (int page = 1; page <= 2; page++)
+            {
+                using (Bitmap bmp = Render(output, page))
+                {
+                    // Rendered as shown: 842 wide, 595 high; cell 1 is the top left third.
+                    Assert.True(bmp.Width > bmp.Height);
+                    Assert.True(Count(bmp, 0, 0, 1 / 3.0, 1 / 3.0, Reddish) > 20);
+                    Assert.Equal(0, Count(bmp, 1 / 3.0, 0, 1, 1, Reddish) + Count(bmp, 0, 1 / 3.0, 1 / 3.0, 1, Reddish));
+                    Rectangle box = Bounds(bmp, Reddish);
+                    Assert.True(box.Width > box.Height);
+                }
+            }
+        }
+
+        [Fact]
         public void ImageWatermarkScaledFadedInTheBottomRightCell()
         {
             string dir = NewFolder();
@@ -128,13 +151,7 @@ namespace Toolkit.Tests
         public void WrongInputsEndWithMinusOne()
         {
             string dir = NewFolder();
-            string locked = Path.Combine(dir, "locked.pdf");
-            using (PdfSharp.Pdf.PdfDocument doc = PdfSharp.Pdf.IO.PdfReader.Open(MakePdf(Path.Combine(dir, "in.pdf"), 1), PdfSharp.Pdf.IO.PdfDocumentOpenMode.Modify))
-            {
-                doc.SecuritySettings.UserPassword = "secret";
-                doc.SecuritySettings.OwnerPassword = "owner";
-                doc.Save(locked);
-            }
+            string locked = MakeLockedPdf(dir, 1);
 
             var missing = Run("PDFwatermark.exe", Path.Combine(dir, "missing.pdf"), "", Path.Combine(dir, "a.pdf"), "", "1");
             var badPassword = Run("PDFwatermark.exe", locked, "wrong", Path.Combine(dir, "b.pdf"), "", "1");
