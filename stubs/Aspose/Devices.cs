@@ -32,7 +32,7 @@ namespace Aspose.Pdf.Devices
             {
                 string pdf = Path.Combine(folder, "page.pdf");
                 File.WriteAllBytes(pdf, document.ToBytes());
-                string arguments = string.Format("-r {0} -f {1} -l {1} -png -singlefile \"{2}\" \"{3}\"", Resolution.X, pageNumber, pdf, Path.Combine(folder, "page"));
+                string arguments = document.PopplerPassword + string.Format("-r {0} -f {1} -l {1} -png -singlefile \"{2}\" \"{3}\"", Resolution.X, pageNumber, pdf, Path.Combine(folder, "page"));
                 using (Process process = Process.Start(new ProcessStartInfo("pdftoppm", arguments) { UseShellExecute = false, RedirectStandardError = true }))
                 {
                     string error = process.StandardError.ReadToEnd();

@@ -83,6 +83,12 @@ namespace Aspose.Pdf
             output.Write(bytes, 0, bytes.Length);
         }
 
+        /// <summary>The password arguments that poppler-utils need for the saved document.</summary>
+        internal string PopplerPassword
+        {
+            get { return password.Length > 0 ? string.Format("-opw \"{0}\" -upw \"{0}\" ", password) : ""; }
+        }
+
         /// <summary>
         /// The document as it would be saved now. PDFsharp saves a document only once, so it is
         /// opened again from those bytes and stays usable.
@@ -153,7 +159,7 @@ namespace Aspose.Pdf
             try
             {
                 File.WriteAllBytes(pdf, ToBytes());
-                ProcessStartInfo info = new ProcessStartInfo("pdftotext", (layout ? "-layout " : "") + "-enc UTF-8 \"" + pdf + "\" -")
+                ProcessStartInfo info = new ProcessStartInfo("pdftotext", PopplerPassword + (layout ? "-layout " : "") + "-enc UTF-8 \"" + pdf + "\" -")
                 {
                     UseShellExecute = false,
                     RedirectStandardOutput = true,

@@ -114,7 +114,7 @@ namespace Aspose.Pdf.Text
             try
             {
                 File.WriteAllBytes(pdf, page.Owner.ToBytes());
-                string arguments = string.Format("-bbox -enc UTF-8 -f {0} -l {0} \"{1}\" -", page.Index + 1, pdf);
+                string arguments = page.Owner.PopplerPassword + string.Format("-bbox -enc UTF-8 -f {0} -l {0} \"{1}\" -", page.Index + 1, pdf);
                 using (Process process = Process.Start(new ProcessStartInfo("pdftotext", arguments) { UseShellExecute = false, RedirectStandardOutput = true, StandardOutputEncoding = Encoding.UTF8 }))
                 {
                     string output = process.StandardOutput.ReadToEnd();
