@@ -60,8 +60,6 @@ namespace Aspose.Pdf
 
         public Document(string filename, string password) : this(new MemoryStream(File.ReadAllBytes(filename)), password) { }
 
-        public Document(Stream input) : this(input, "") { }
-
         /// <summary>The stream is read whole here, so the caller may close it at once.</summary>
         public Document(Stream input, string password)
         {

@@ -34,16 +34,12 @@ namespace Aspose.Pdf.Text
         public Rectangle Rectangle { get; }
     }
 
-    /// <summary>The fragments found on the last page visited, 1-based.</summary>
+    /// <summary>The fragments found on the last page visited.</summary>
     public class TextFragmentCollection : IEnumerable<TextFragment>
     {
         private readonly List<TextFragment> fragments;
 
         internal TextFragmentCollection(List<TextFragment> fragments) { this.fragments = fragments; }
-
-        public int Count { get { return fragments.Count; } }
-
-        public TextFragment this[int index] { get { return fragments[index - 1]; } }
 
         public IEnumerator<TextFragment> GetEnumerator() { return fragments.GetEnumerator(); }
 
@@ -54,8 +50,6 @@ namespace Aspose.Pdf.Text
     {
         private static readonly Regex PageTag = new Regex("<page width=\"([0-9.]+)\" height=\"([0-9.]+)\"");
         private static readonly Regex WordTag = new Regex("<word xMin=\"([0-9.]+)\" yMin=\"([0-9.]+)\" xMax=\"([0-9.]+)\" yMax=\"([0-9.]+)\">(.*?)</word>");
-
-        public TextFragmentAbsorber(string phrase) : this(phrase, new TextSearchOptions(false)) { }
 
         public TextFragmentAbsorber(string phrase, TextSearchOptions textSearchOptions)
         {

@@ -16,7 +16,7 @@ namespace Aspose.Words
     public enum ImportFormatMode { KeepSourceFormatting }
     public enum BreakType { PageBreak }
     public enum ParagraphAlignment { Left, Center, Right, Justify }
-    public enum HeaderFooterType { HeaderEven, HeaderPrimary, FooterEven, FooterPrimary, HeaderFirst, FooterFirst }
+    public enum HeaderFooterType { HeaderEven, HeaderPrimary, HeaderFirst }
 
     /// <summary>A piece of the document, held as its Open XML element.</summary>
     public class Node
@@ -60,8 +60,6 @@ namespace Aspose.Words
         private readonly List<Node> nodes;
 
         internal NodeCollection(IEnumerable<Node> nodes) { this.nodes = nodes.ToList(); }
-
-        public int Count { get { return nodes.Count; } }
 
         public IEnumerator<Node> GetEnumerator() { return nodes.GetEnumerator(); }
 
@@ -197,79 +195,48 @@ namespace Aspose.Words
         public HeaderFooterCollection HeadersFooters { get { return new HeaderFooterCollection(this); } }
     }
 
+    /// <summary>A section's headers.</summary>
     public class HeaderFooterCollection
     {
         private readonly Section section;
 
         internal HeaderFooterCollection(Section section) { this.section = section; }
 
-        /// <summary>The section's header or footer of that kind; null when it has none.</summary>
+        /// <summary>The section's header of that kind; null when it has none.</summary>
         public HeaderFooter this[HeaderFooterType headerFooterType]
         {
             get
             {
-                MainDocumentPart main = section.Document.Package.MainDocumentPart;
-                foreach (W.HeaderFooterReferenceType reference in section.Properties.Elements<W.HeaderFooterReferenceType>())
-                {
-                    if (HeaderFooter.IsHeader(headerFooterType) == reference is W.HeaderReference && reference.Type?.Value == HeaderFooter.Kind(headerFooterType))
-                    {
-                        OpenXmlPartRootElement root = HeaderFooter.IsHeader(headerFooterType)
-                            ? (OpenXmlPartRootElement)((HeaderPart)main.GetPartById(reference.Id)).Header
-                            : ((FooterPart)main.GetPartById(reference.Id)).Footer;
-                        return new HeaderFooter(section.Document, headerFooterType, root);
-                    }
-                }
-                return null;
+                W.HeaderReference reference = section.Properties.Elements<W.HeaderReference>().FirstOrDefault(r => r.Type?.Value == HeaderFooter.Kind(headerFooterType));
+                return reference == null ? null : new HeaderFooter(section.Document, headerFooterType, ((HeaderPart)section.Document.Package.MainDocumentPart.GetPartById(reference.Id)).Header);
             }
         }
 
-        /// <summary>Gives the header or footer its own part and points the section at it.</summary>
+        /// <summary>Gives the header its own part and points the section at it.</summary>
         public void Add(HeaderFooter node)
         {
             MainDocumentPart main = section.Document.Package.MainDocumentPart;
-            string id;
-            W.HeaderFooterReferenceType reference;
-            if (HeaderFooter.IsHeader(node.HeaderFooterType))
-            {
-                HeaderPart part = main.AddNewPart<HeaderPart>();
-                part.Header = (W.Header)node.Element;
-                id = main.GetIdOfPart(part);
-                reference = new W.HeaderReference();
-            }
-            else
-            {
-                FooterPart part = main.AddNewPart<FooterPart>();
-                part.Footer = (W.Footer)node.Element;
-                id = main.GetIdOfPart(part);
-                reference = new W.FooterReference();
-            }
-            reference.Id = id;
-            reference.Type = HeaderFooter.Kind(node.HeaderFooterType);
-            section.Properties.InsertAt(reference, 0);
+            HeaderPart part = main.AddNewPart<HeaderPart>();
+            part.Header = (W.Header)node.Element;
+            section.Properties.InsertAt(new W.HeaderReference { Id = main.GetIdOfPart(part), Type = HeaderFooter.Kind(node.HeaderFooterType) }, 0);
         }
     }
 
     public class HeaderFooter : CompositeNode
     {
-        public HeaderFooter(Document doc, HeaderFooterType headerFooterType)
-            : this(doc, headerFooterType, IsHeader(headerFooterType) ? (OpenXmlElement)new W.Header() : new W.Footer()) { }
+        public HeaderFooter(Document doc, HeaderFooterType headerFooterType) : this(doc, headerFooterType, new W.Header()) { }
 
-        internal HeaderFooter(Document doc, HeaderFooterType headerFooterType, OpenXmlElement root) : base(doc, root)
+        internal HeaderFooter(Document doc, HeaderFooterType headerFooterType, W.Header root) : base(doc, root)
         {
             HeaderFooterType = headerFooterType;
         }
 
         public HeaderFooterType HeaderFooterType { get; }
 
-        internal static bool IsHeader(HeaderFooterType type)
-        {
-            return type == HeaderFooterType.HeaderPrimary || type == HeaderFooterType.HeaderFirst || type == HeaderFooterType.HeaderEven;
-        }
-
         internal static W.HeaderFooterValues Kind(HeaderFooterType type)
         {
-            return type == HeaderFooterType.HeaderFirst || type == HeaderFooterType.FooterFirst ? W.HeaderFooterValues.First
-                : type == HeaderFooterType.HeaderEven || type == HeaderFooterType.FooterEven ? W.HeaderFooterValues.Even
+            return type == HeaderFooterType.HeaderFirst ? W.HeaderFooterValues.First
+                : type == HeaderFooterType.HeaderEven ? W.HeaderFooterValues.Even
                 : W.HeaderFooterValues.Default;
         }
     }
