@@ -9,11 +9,6 @@ namespace Toolkit.Tests
 {
     public class GetPageTests
     {
-        private static (int Exit, string Output) GetPage(string pdf, string output, string range, string format, string rotate, string isOneFile, string ini)
-        {
-            return Run("PDFGetPage.exe", pdf, "", output, range, format, rotate, Path.Combine(Path.GetDirectoryName(pdf), "tmp"), isOneFile, ini);
-        }
-
         [Fact]
         public void PdfOneFilePicksAndTurnsPagesAndListsTheOutput()
         {

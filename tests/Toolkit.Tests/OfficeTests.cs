@@ -23,11 +23,6 @@ namespace Toolkit.Tests
             return pdf;
         }
 
-        private static (int Exit, string Output) GetPage(string pdf, string output, string range, string format, string isOneFile, string ini)
-        {
-            return Run("PDFGetPage.exe", pdf, "", output, range, format, "", Path.Combine(Path.GetDirectoryName(pdf), "tmp"), isOneFile, ini);
-        }
-
         private static string[] WordParagraphs(string path)
         {
             using (WordprocessingDocument doc = WordprocessingDocument.Open(path, false))
@@ -54,8 +49,8 @@ namespace Toolkit.Tests
             string docx = Path.Combine(dir, "out.docx");
             string ini = Path.Combine(dir, "doc.ini");
 
-            Assert.Equal(0, GetPage(pdf, docx, "4,2-3", "docx", "1", Path.Combine(dir, "docx.ini")).Exit);
-            Assert.Equal(0, GetPage(pdf, Path.Combine(dir, "out.doc"), "2-3", "doc", "0", ini).Exit);
+            Assert.Equal(0, GetPage(pdf, docx, "4,2-3", "docx", "", "1", Path.Combine(dir, "docx.ini")).Exit);
+            Assert.Equal(0, GetPage(pdf, Path.Combine(dir, "out.doc"), "2-3", "doc", "", "0", ini).Exit);
 
             Assert.Equal(new[] { "Page 4 text", "Page 2 text", "Page 3 text" }, WordParagraphs(docx));
             Assert.Equal(new[] { "Page 2 text" }, WordParagraphs(Path.Combine(dir, "out_1.doc")));
@@ -71,8 +66,8 @@ namespace Toolkit.Tests
             string pdf = MakePdfWithImage(dir, 4, 1200, 300);
             string xlsx = Path.Combine(dir, "out.xlsx");
 
-            Assert.Equal(0, GetPage(pdf, xlsx, "1-3", "xlsx", "1", Path.Combine(dir, "xlsx.ini")).Exit);
-            Assert.Equal(0, GetPage(pdf, Path.Combine(dir, "out.xls"), "2-3", "xls", "0", Path.Combine(dir, "xls.ini")).Exit);
+            Assert.Equal(0, GetPage(pdf, xlsx, "1-3", "xlsx", "", "1", Path.Combine(dir, "xlsx.ini")).Exit);
+            Assert.Equal(0, GetPage(pdf, Path.Combine(dir, "out.xls"), "2-3", "xls", "", "0", Path.Combine(dir, "xls.ini")).Exit);
 
             using (XLWorkbook book = new XLWorkbook(xlsx))
             {
@@ -102,8 +97,8 @@ namespace Toolkit.Tests
             string pptx = Path.Combine(dir, "out.pptx");
             string ini = Path.Combine(dir, "ppt.ini");
 
-            Assert.Equal(0, GetPage(pdf, pptx, "2-4", "pptx", "1", Path.Combine(dir, "pptx.ini")).Exit);
-            Assert.Equal(0, GetPage(pdf, Path.Combine(dir, "out.ppt"), "1,4", "ppt", "0", ini).Exit);
+            Assert.Equal(0, GetPage(pdf, pptx, "2-4", "pptx", "", "1", Path.Combine(dir, "pptx.ini")).Exit);
+            Assert.Equal(0, GetPage(pdf, Path.Combine(dir, "out.ppt"), "1,4", "ppt", "", "0", ini).Exit);
 
             Assert.Equal(3, SlideCount(pptx));
             Assert.Equal(1, SlideCount(Path.Combine(dir, "out_1.ppt")));
@@ -119,8 +114,8 @@ namespace Toolkit.Tests
             string docx = Path.Combine(dir, "out.docx");
             string xlsx = Path.Combine(dir, "out.xlsx");
 
-            Assert.Equal(0, GetPage(pdf, docx, "", "docx", "1", Path.Combine(dir, "docx.ini")).Exit);
-            Assert.Equal(0, GetPage(pdf, xlsx, "", "xlsx", "1", Path.Combine(dir, "xlsx.ini")).Exit);
+            Assert.Equal(0, GetPage(pdf, docx, "", "docx", "", "1", Path.Combine(dir, "docx.ini")).Exit);
+            Assert.Equal(0, GetPage(pdf, xlsx, "", "xlsx", "", "1", Path.Combine(dir, "xlsx.ini")).Exit);
 
             string[] expected = Enumerable.Range(1, 52).Select(n => "Page " + n + " text").ToArray();
             Assert.Equal(expected, WordParagraphs(docx));

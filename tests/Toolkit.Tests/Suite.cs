@@ -49,6 +49,12 @@ namespace Toolkit.Tests
             }
         }
 
+        /// <summary>PDFGetPage.exe with no password and a tmp folder beside the input.</summary>
+        public static (int Exit, string Output) GetPage(string pdf, string output, string range, string format, string rotate, string isOneFile, string ini)
+        {
+            return Run("PDFGetPage.exe", pdf, "", output, range, format, rotate, Path.Combine(Path.GetDirectoryName(pdf), "tmp"), isOneFile, ini);
+        }
+
         /// <summary>
         /// Writes an A4 PDF of pageCount pages, each with the line "Page N text" in Helvetica,
         /// page i turned by rotations[i] degrees where given.
