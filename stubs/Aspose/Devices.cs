@@ -2,7 +2,6 @@
 // Process calls this suite makes. Pages are rendered by poppler-utils' pdftoppm and encoded with
 // System.Drawing.
 using System;
-using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
@@ -26,23 +25,11 @@ namespace Aspose.Pdf.Devices
         /// <summary>Renders page number pageNumber (1-based) of the document at the device's resolution.</summary>
         internal Bitmap Render(Document document, int pageNumber)
         {
-            string folder = Path.Combine(Path.GetTempPath(), "aspose-render-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
+            string prefix = Path.Combine(Path.GetTempPath(), "aspose-page-" + Guid.NewGuid().ToString("N"));
             try
             {
-                string pdf = Path.Combine(folder, "page.pdf");
-                File.WriteAllBytes(pdf, document.ToBytes());
-                string arguments = document.PopplerPassword + string.Format("-r {0} -f {1} -l {1} -png -singlefile \"{2}\" \"{3}\"", Resolution.X, pageNumber, pdf, Path.Combine(folder, "page"));
-                using (Process process = Process.Start(new ProcessStartInfo("pdftoppm", arguments) { UseShellExecute = false, RedirectStandardError = true }))
-                {
-                    string error = process.StandardError.ReadToEnd();
-                    process.WaitForExit();
-                    if (process.ExitCode != 0)
-                    {
-                        throw new InvalidOperationException("pdftoppm failed: " + error);
-                    }
-                }
-                using (Bitmap file = new Bitmap(Path.Combine(folder, "page.png")))
+                document.RunPoppler("pdftoppm", string.Format("-r {0} -f {1} -l {1} -png -singlefile {{0}} \"{2}\"", Resolution.X, pageNumber, prefix));
+                using (Bitmap file = new Bitmap(prefix + ".png"))
                 {
                     Bitmap page = new Bitmap(file);
                     page.SetResolution(Resolution.X, Resolution.Y);
@@ -51,7 +38,7 @@ namespace Aspose.Pdf.Devices
             }
             finally
             {
-                Directory.Delete(folder, true);
+                File.Delete(prefix + ".png");
             }
         }
 

@@ -75,16 +75,40 @@ namespace Aspose.Pdf
             File.WriteAllBytes(outputFileName, ToBytes());
         }
 
-        public void Save(Stream output)
+        /// <summary>
+        /// Runs a poppler-utils tool on the document as it would be saved now, with its password;
+        /// {0} in the arguments stands for the file. Returns what the tool prints.
+        /// </summary>
+        internal string RunPoppler(string tool, string arguments)
         {
-            byte[] bytes = ToBytes();
-            output.Write(bytes, 0, bytes.Length);
-        }
-
-        /// <summary>The password arguments that poppler-utils need for the saved document.</summary>
-        internal string PopplerPassword
-        {
-            get { return password.Length > 0 ? string.Format("-opw \"{0}\" -upw \"{0}\" ", password) : ""; }
+            string pdf = Path.Combine(Path.GetTempPath(), "aspose-" + Guid.NewGuid().ToString("N") + ".pdf");
+            try
+            {
+                File.WriteAllBytes(pdf, ToBytes());
+                string passwords = password.Length > 0 ? string.Format("-opw \"{0}\" -upw \"{0}\" ", password) : "";
+                ProcessStartInfo info = new ProcessStartInfo(tool, passwords + string.Format(arguments, "\"" + pdf + "\""))
+                {
+                    UseShellExecute = false,
+                    RedirectStandardOutput = true,
+                    RedirectStandardError = true,
+                    StandardOutputEncoding = System.Text.Encoding.UTF8,
+                };
+                using (Process process = Process.Start(info))
+                {
+                    string output = process.StandardOutput.ReadToEnd();
+                    string error = process.StandardError.ReadToEnd();
+                    process.WaitForExit();
+                    if (process.ExitCode != 0)
+                    {
+                        throw new InvalidOperationException(tool + " failed: " + error);
+                    }
+                    return output;
+                }
+            }
+            finally
+            {
+                File.Delete(pdf);
+            }
         }
 
         /// <summary>
@@ -153,28 +177,9 @@ namespace Aspose.Pdf
         /// <summary>Each page's non-blank text lines, read by poppler-utils' pdftotext.</summary>
         private List<List<string>> PageLines(bool layout)
         {
-            string pdf = Path.Combine(Path.GetTempPath(), "aspose-text-" + Guid.NewGuid().ToString("N") + ".pdf");
-            try
-            {
-                File.WriteAllBytes(pdf, ToBytes());
-                ProcessStartInfo info = new ProcessStartInfo("pdftotext", PopplerPassword + (layout ? "-layout " : "") + "-enc UTF-8 \"" + pdf + "\" -")
-                {
-                    UseShellExecute = false,
-                    RedirectStandardOutput = true,
-                    StandardOutputEncoding = System.Text.Encoding.UTF8,
-                };
-                using (Process process = Process.Start(info))
-                {
-                    string text = process.StandardOutput.ReadToEnd();
-                    process.WaitForExit();
-                    return text.Split('\f').Take(Pages.Count)
-                        .Select(page => page.Split('\n').Select(l => l.TrimEnd()).Where(l => l.Length > 0).ToList()).ToList();
-                }
-            }
-            finally
-            {
-                File.Delete(pdf);
-            }
+            string text = RunPoppler("pdftotext", (layout ? "-layout " : "") + "-enc UTF-8 {0} -");
+            return text.Split('\f').Take(Pages.Count)
+                .Select(page => page.Split('\n').Select(l => l.TrimEnd()).Where(l => l.Length > 0).ToList()).ToList();
         }
 
         /// <summary>Saves without encryption from now on.</summary>
@@ -431,25 +436,21 @@ namespace Aspose.Pdf
     public class XImageCollection
     {
         private readonly Page page;
-        private readonly List<string> names = new List<string>();
+        private readonly List<string> names;
         private readonly PdfDictionary xobjects;
 
         internal XImageCollection(Page page)
         {
             this.page = page;
             xobjects = page.PdfPage.Resources.Elements.GetDictionary("/XObject");
-            if (xobjects == null)
-            {
-                return;
-            }
-            foreach (string key in xobjects.Elements.Keys)
-            {
-                PdfDictionary item = xobjects.Elements.GetDictionary(key);
-                if (item != null && item.Elements.GetName("/Subtype") == "/Image")
-                {
-                    names.Add(key);
-                }
-            }
+            names = ImageNames(xobjects);
+        }
+
+        /// <summary>The keys of the image XObjects in a resources' /XObject dictionary (none when null).</summary>
+        internal static List<string> ImageNames(PdfDictionary xobjects)
+        {
+            return xobjects == null ? new List<string>() : xobjects.Elements.Keys
+                .Where(key => xobjects.Elements.GetDictionary(key)?.Elements.GetName("/Subtype") == "/Image").ToList();
         }
 
         public int Count { get { return names.Count; } }
@@ -577,25 +578,18 @@ namespace Aspose.Pdf.Annotations
             {
                 PdfDictionary appearance = PdfAnnotation.Elements.GetDictionary("/AP")?.Elements.GetDictionary("/N");
                 PdfDictionary xobjects = appearance?.Elements.GetDictionary("/Resources")?.Elements.GetDictionary("/XObject");
-                if (xobjects == null)
+                string first = XImageCollection.ImageNames(xobjects).FirstOrDefault();
+                if (first == null)
                 {
                     return null;
                 }
-                foreach (string key in xobjects.Elements.Keys)
+                MemoryStream png = new MemoryStream();
+                using (System.Drawing.Bitmap bmp = XImage.ToBitmap(xobjects.Elements.GetDictionary(first)))
                 {
-                    PdfDictionary item = xobjects.Elements.GetDictionary(key);
-                    if (item != null && item.Elements.GetName("/Subtype") == "/Image")
-                    {
-                        MemoryStream png = new MemoryStream();
-                        using (System.Drawing.Bitmap bmp = XImage.ToBitmap(item))
-                        {
-                            bmp.Save(png, ImageFormat.Png);
-                        }
-                        png.Position = 0;
-                        return png;
-                    }
+                    bmp.Save(png, ImageFormat.Png);
                 }
-                return null;
+                png.Position = 0;
+                return png;
             }
         }
     }

@@ -3,9 +3,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
@@ -104,22 +102,7 @@ namespace Aspose.Pdf.Text
 
         private static string PdfToText(Page page)
         {
-            string pdf = Path.Combine(Path.GetTempPath(), "aspose-words-" + Guid.NewGuid().ToString("N") + ".pdf");
-            try
-            {
-                File.WriteAllBytes(pdf, page.Owner.ToBytes());
-                string arguments = page.Owner.PopplerPassword + string.Format("-bbox -enc UTF-8 -f {0} -l {0} \"{1}\" -", page.Index + 1, pdf);
-                using (Process process = Process.Start(new ProcessStartInfo("pdftotext", arguments) { UseShellExecute = false, RedirectStandardOutput = true, StandardOutputEncoding = Encoding.UTF8 }))
-                {
-                    string output = process.StandardOutput.ReadToEnd();
-                    process.WaitForExit();
-                    return output;
-                }
-            }
-            finally
-            {
-                File.Delete(pdf);
-            }
+            return page.Owner.RunPoppler("pdftotext", string.Format("-bbox -enc UTF-8 -f {0} -l {0} {{0}} -", page.Index + 1));
         }
     }
 }
