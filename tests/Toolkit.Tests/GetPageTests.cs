@@ -115,15 +115,16 @@ namespace Toolkit.Tests
         public void JpgOneFileStacksThePagesIntoOneLongPicture()
         {
             string dir = NewFolder();
-            string pdf = MakePdf(Path.Combine(dir, "in.pdf"), 3);
+            // Five pages make a picture higher than 16K pixels, where Debian's ImageMagick policy stops.
+            string pdf = MakePdf(Path.Combine(dir, "in.pdf"), 5);
             string output = Path.Combine(dir, "long.jpg");
             string ini = Path.Combine(dir, "job.ini");
 
-            Assert.Equal(0, GetPage(pdf, output, "1-3", "jpg", "", "1", ini).Exit);
+            Assert.Equal(0, GetPage(pdf, output, "1-5", "jpg", "", "1", ini).Exit);
 
             using (Bitmap picture = new Bitmap(output))
             {
-                Assert.Equal(new Size(2480, 3 * 3509), picture.Size);
+                Assert.Equal(new Size(2480, 5 * 3509), picture.Size);
             }
             Assert.Equal(output, Run("ReadData.exe", "outfile", ini).Output);
         }
