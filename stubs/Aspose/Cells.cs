@@ -2,6 +2,7 @@
 // calls, written from its callers, on ClosedXML. Indexes are 0-based, as in Aspose.Cells; every
 // file is written in the .xlsx form, also under an .xls name.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using ClosedXML.Excel;
@@ -137,15 +138,24 @@ namespace Aspose.Cells
 
         internal Cells(IXLWorksheet sheet) { this.sheet = sheet; }
 
-        /// <summary>The used cells; A1 alone on an empty sheet.</summary>
+        /// <summary>The used cells and the cells the sheet's pictures start in; A1 alone on an empty sheet.</summary>
         public Range MaxDisplayRange
         {
             get
             {
                 IXLRange used = sheet.RangeUsed();
-                return used == null
-                    ? new Range(sheet, 0, 0, 1, 1)
-                    : new Range(sheet, used.FirstRow().RowNumber() - 1, used.FirstColumn().ColumnNumber() - 1, used.RowCount(), used.ColumnCount());
+                List<IXLAddress> corners = sheet.Pictures.Select(p => p.TopLeftCell.Address).ToList();
+                if (used != null)
+                {
+                    corners.Add(used.RangeAddress.FirstAddress);
+                    corners.Add(used.RangeAddress.LastAddress);
+                }
+                if (corners.Count == 0)
+                {
+                    return new Range(sheet, 0, 0, 1, 1);
+                }
+                int firstRow = corners.Min(a => a.RowNumber), firstColumn = corners.Min(a => a.ColumnNumber);
+                return new Range(sheet, firstRow - 1, firstColumn - 1, corners.Max(a => a.RowNumber) - firstRow + 1, corners.Max(a => a.ColumnNumber) - firstColumn + 1);
             }
         }
 

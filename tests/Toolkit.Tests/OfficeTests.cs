@@ -13,13 +13,22 @@ namespace Toolkit.Tests
 {
     public class OfficeTests
     {
-        /// <summary>A PDF of pageCount text pages with a width x height pixel picture on page 2.</summary>
-        private static string MakePdfWithImage(string dir, int pageCount, int width, int height)
+        /// <summary>
+        /// A PDF of pageCount text pages with a width x height pixel picture on page 2, and the
+        /// given text lines below page 2's first one.
+        /// </summary>
+        private static string MakePdfWithImage(string dir, int pageCount, int width, int height, params string[] morePage2Lines)
         {
             string pdf = MakePdf(Path.Combine(dir, "in.pdf"), pageCount);
             Aspose.Pdf.Document doc = new Aspose.Pdf.Document(pdf);
             doc.Pages[2].AddStamp(new Aspose.Pdf.ImageStamp(MakeImage(Path.Combine(dir, "picture.png"), width, height, Color.SteelBlue)) { XIndent = 50, YIndent = 100, Width = 300, Height = 100 });
             doc.Save(pdf);
+            using (PdfSharp.Pdf.PdfDocument pages = PdfSharp.Pdf.IO.PdfReader.Open(pdf, PdfSharp.Pdf.IO.PdfDocumentOpenMode.Modify))
+            {
+                string lines = string.Concat(morePage2Lines.Select(line => " 0 -50 Td (" + line + ") Tj"));
+                pages.Pages[1].Contents.AppendContent().CreateStream(System.Text.Encoding.ASCII.GetBytes("BT /F1 36 Tf 72 700 Td" + lines + " ET"));
+                pages.Save(pdf);
+            }
             return pdf;
         }
 
@@ -63,7 +72,8 @@ namespace Toolkit.Tests
         {
             string dir = NewFolder();
             // 1200 x 300 is wider than 600 x 300 by more than 2:1, so it is scaled to 50 %.
-            string pdf = MakePdfWithImage(dir, 4, 1200, 300);
+            // Page 2's picture goes below its three text lines, outside the cells they use.
+            string pdf = MakePdfWithImage(dir, 4, 1200, 300, "Second line", "Third line");
             string xlsx = Path.Combine(dir, "out.xlsx");
 
             Assert.Equal(0, GetPage(pdf, xlsx, "1-3", "xlsx", "", "1", Path.Combine(dir, "xlsx.ini")).Exit);
@@ -72,14 +82,16 @@ namespace Toolkit.Tests
             using (XLWorkbook book = new XLWorkbook(xlsx))
             {
                 IXLWorksheet sheet = Assert.Single(book.Worksheets);
-                Assert.Equal(new[] { "Page 1 text", "Page 2 text", "Page 3 text" }, sheet.Column(1).CellsUsed().Select(c => c.GetString()).ToArray());
+                Assert.Equal(new[] { "Page 1 text", "Page 2 text", "Second line", "Third line", "Page 3 text" }, sheet.Column(1).CellsUsed().Select(c => c.GetString()).ToArray());
                 var picture = Assert.Single(sheet.Pictures);
                 Assert.Equal(new Size(600, 150), new Size(picture.Width, picture.Height));
+                Assert.Equal(5, picture.TopLeftCell.Address.RowNumber);
+                Assert.Equal("Page 3 text", sheet.Cell(6, 1).GetString());
             }
             using (XLWorkbook book = new XLWorkbook(new MemoryStream(File.ReadAllBytes(Path.Combine(dir, "out_1.xls")))))
             {
-                Assert.Equal("Page 2 text", book.Worksheet(1).Cell(1, 1).GetString());
-                Assert.Single(book.Worksheet(1).Pictures);
+                Assert.Equal("Third line", book.Worksheet(1).Cell(3, 1).GetString());
+                Assert.Equal(4, Assert.Single(book.Worksheet(1).Pictures).TopLeftCell.Address.RowNumber);
             }
             using (XLWorkbook book = new XLWorkbook(new MemoryStream(File.ReadAllBytes(Path.Combine(dir, "out_2.xls")))))
             {
