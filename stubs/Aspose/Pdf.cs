@@ -49,6 +49,7 @@ namespace Aspose.Pdf
     {
         internal PdfDocument Pdf;
         internal string password = "";
+        private Stream source;
 
         public Document()
         {
@@ -64,6 +65,7 @@ namespace Aspose.Pdf
         public Document(Stream input, string password)
         {
             this.password = password ?? "";
+            source = input;
             Pdf = Open(ReadAll(input), this.password);
             Pages = new PageCollection(this);
         }
@@ -73,6 +75,15 @@ namespace Aspose.Pdf
         public void Save(string outputFileName)
         {
             File.WriteAllBytes(outputFileName, ToBytes());
+        }
+
+        /// <summary>Writes the document back into the stream it was loaded from, in place of what it held.</summary>
+        public void Save()
+        {
+            byte[] bytes = ToBytes();
+            source.SetLength(0);
+            source.Write(bytes, 0, bytes.Length);
+            source.Flush();
         }
 
         /// <summary>

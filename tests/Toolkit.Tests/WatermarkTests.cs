@@ -178,6 +178,8 @@ namespace Toolkit.Tests
             Assert.Equal(0, PdfWatermark2.WaterMark(new Document(MakePdf(Path.Combine(dir, "a.pdf"), 2)), 1, "SECRET", textOut, dir));
             Assert.Equal(0, PdfWatermark2.WaterMark(new Document(MakePdf(Path.Combine(dir, "b.pdf"), 2)), 2, image, imageOut, dir));
             Assert.Equal(-1, PdfWatermark2.WaterMark(new Document(MakePdf(Path.Combine(dir, "c.pdf"), 1)), 4, image, imageOut, dir));
+            // Text watermarks made at the same time into one temp folder each keep their own picture.
+            Assert.All(Enumerable.Range(0, 64).AsParallel().WithDegreeOfParallelism(8).Select(i => PdfWatermark2.WaterMark(new Document(MakePdf(Path.Combine(dir, i + ".pdf"), 1)), 1, "SECRET", Path.Combine(dir, i + ".pdf"), dir)), r => Assert.Equal(0, r));
 
             Assert.Equal(new[] { image }, Directory.GetFiles(dir, "*.png"));
             using (Bitmap page = Render(textOut, 2))

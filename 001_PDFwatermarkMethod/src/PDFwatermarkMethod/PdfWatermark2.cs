@@ -70,14 +70,17 @@ namespace PDFwatermarkMethod
                 font = new Font("Arial", 72);
             }
             double opacity = 0.5;
-            // The temporary PNG is named from the current time. Two calls in the same instant into
-            // the same tempFolder write the same file.
-            string iamgePath = Path.Combine(tempFolder, DateTime.Now.ToString("yyyyMMddHHmmsssss") + ".png");
+            // The temporary PNG has a name of its own, so calls into the same tempFolder never
+            // share a file.
+            string iamgePath = Path.Combine(tempFolder, Guid.NewGuid() + ".png");
             ///文字变图片
             Bitmap srcImg = TextToBitmap(waterText, font, Rectangle.Empty, Color.Black, Color.Transparent);
+            font.Dispose();
+            Bitmap textImg = srcImg;
             // Rotate enlarges the canvas to the rotated bounding box. The stamp size below must
             // therefore be read after this call, not from the unrotated text bitmap.
             srcImg = Rotate(srcImg, 45);
+            textImg.Dispose();
             //保存图片
             srcImg.Save(iamgePath, ImageFormat.Png);
             // The stamp is built from the file path, so the PNG must exist until pdfFile.Save has
@@ -89,6 +92,7 @@ namespace PDFwatermarkMethod
             imgStamp.YIndent = 0;
             imgStamp.Height = srcImg.Height;
             imgStamp.Width = srcImg.Width;
+            srcImg.Dispose();
             imgStamp.Opacity = opacity;
             int pageCount = pdfFile.Pages.Count;
             // Aspose page collections are 1-based, so the loop runs from 1 to Count inclusive. The
@@ -437,14 +441,16 @@ namespace PDFwatermarkMethod
             {
                 return nRet;
             }
-            // The rectangle carries the clamped size. TextToBitmap uses it only as the fallback
-            // check against Rectangle.Empty, and sizes its output from its own measurement.
+            // The rectangle carries the clamped size. TextToBitmap sizes its output to it, or to
+            // its own measurement when it is Rectangle.Empty.
             Rectangle rect = new Rectangle(0, 0, nOutImgWidth, nOutImgHeight);
             Font font = CreateTextFont(strFontName, nFontSize);
             // The text is rendered at twice the font size and then scaled down. This gives
             // smoother edges than drawing directly at the target size.
             Font fontBig = CreateTextFont(strFontName, nFontSize * 2);
             TextToBitmap(strText, out OutBmp, font, rect, colorHx16toRGB(fontColor), Color.Transparent, nImgTransparent, fontBig);
+            font.Dispose();
+            fontBig.Dispose();
             // TextToBitmap's return value stays -1, so success is judged only by whether OutBmp
             // was created.
             if (OutBmp == null)
@@ -453,8 +459,10 @@ namespace PDFwatermarkMethod
             }
             try
             {
+                Bitmap unrotated = OutBmp;
                 //旋转
                 OutBmp = Rotate(OutBmp, nImgRotate);
+                unrotated.Dispose();
                 nRet = 0;
             }
             catch
@@ -528,13 +536,12 @@ namespace PDFwatermarkMethod
             {
                 StringFormat format = StringFormat.GenericTypographic;
 
-                // The output bitmap is sized from the measurement at the normal font. The
-                // doubled-font drawing is then scaled into it, keeping the text proportions.
+                // The output bitmap takes the size of rect, the measurement at the normal font when
+                // rect is empty. The doubled-font drawing is then scaled into it.
                 SizeF size = MeasureText(strText, font, PointF.Empty, format);
                 int totalWidth = (int)Math.Ceiling(size.Width);
                 int totleHeight = (int)Math.Ceiling(size.Height);
-                // This check replaces an empty rect, but rect is not used afterwards. The drawing
-                // size comes only from the measurements.
+                // An empty rect is replaced by the measured size.
                 if (rect == Rectangle.Empty)
                 {
                     rect = new Rectangle(0, 0, totalWidth, totleHeight);
@@ -542,7 +549,7 @@ namespace PDFwatermarkMethod
 
                 //设置背景色为透明，绘制在一张和文字同等大小的矩形图片上
                 float transparent = nImgTransparent / 100f;
-                Rectangle rectPicture = new Rectangle(0, 0, totalWidth, totleHeight);
+                Rectangle rectPicture = new Rectangle(0, 0, rect.Width, rect.Height);
                 OutBmp = new Bitmap(rectPicture.Width, rectPicture.Height);
 
                 SizeF sizeBig = MeasureText(strText, fontBig, PointF.Empty, format);
@@ -558,9 +565,12 @@ namespace PDFwatermarkMethod
                     graphicsBig.TextRenderingHint = TextRenderingHint.AntiAlias;
 
                     Brush brush1 = new SolidBrush(fontcolor);
-                    graphicsBig.FillRectangle(new SolidBrush(backColor), new Rectangle(0, 0, totalWidthBig, totleHeightBig));
+                    Brush brush2 = new SolidBrush(backColor);
+                    graphicsBig.FillRectangle(brush2, new Rectangle(0, 0, totalWidthBig, totleHeightBig));
 
                     graphicsBig.DrawString(strText, fontBig, brush1, new Rectangle(0, 0, totalWidthBig, totleHeightBig), format);
+                    brush1.Dispose();
+                    brush2.Dispose();
                 }
 
                 using (Graphics graphics = Graphics.FromImage(OutBmp))
@@ -578,6 +588,7 @@ namespace PDFwatermarkMethod
                     // the alpha matrix in one step.
                     graphics.DrawImage(bitmapBig, new Rectangle(0, 0, OutBmp.Width, OutBmp.Height), 0, 0, bitmapBig.Width, bitmapBig.Height, GraphicsUnit.Pixel, attributes);
                 }
+                bitmapBig.Dispose();
             }
             catch
             {
@@ -754,12 +765,15 @@ namespace PDFwatermarkMethod
                 {
                     return nRet;
                 }
+                // The rotated copy is this method's own and is disposed in finally.
+                bmp = WatermarkBmp;
                 // The bitmap keeps its rotated size at 96 dpi, with the transparency percentage
                 // applied by ImageHandle2.ImageCompress.
                 ImageHandle2.ImageCompress(WatermarkBmp, out WatermarkBmp, WatermarkBmp.Width, WatermarkBmp.Height, 96, 96, int.Parse(strWatermarkTrans));
 
                 // The result of the last stamp call is returned. Parse errors before it leave -1.
                 nRet = PdfAddStamp(pdfPage, WatermarkBmp, (Define.EnumWatermarkPos2)WatermarkPos, nDesX, nDesY, nRectWidth, nRectHeight);
+                WatermarkBmp.Dispose();
             }
             catch
             {
@@ -848,18 +862,17 @@ namespace PDFwatermarkMethod
                                                 imageStamp2.XIndent = nDesX;/*X坐标*/
                                                 // Rows are counted from the top, and PDF y grows
                                                 // upward, so the y coordinate is flipped: page
-                                                // height − row offset − tile height.
-                                                imageStamp2.YIndent = nDesHeight - nDesY - imgHeight;/*Y坐标*/
+                                                // height − row offset − height of the kept part.
+                                                imageStamp2.YIndent = nDesHeight - nDesY - nRectHeight;/*Y坐标*/
                                                 {
                                                     if (imageStamp2.YIndent < 0)
                                                         imageStamp2.YIndent = 0;
                                                 }
 
                                                 WatermarkArtifact watermark2 = new WatermarkArtifact();
-                                                // The artifact uses the unclamped y, so a partial
-                                                // top tile can start below 0 while its image is cut
-                                                // from the top.
-                                                watermark2.Position = new Aspose.Pdf.Point(nDesX, (nDesHeight - nDesY - imgHeight));
+                                                // A tile cut at the bottom edge keeps its top part,
+                                                // which ends at y = 0.
+                                                watermark2.Position = new Aspose.Pdf.Point(nDesX, (nDesHeight - nDesY - nRectHeight));
                                                 watermark2.SetImage(stream2);
 
                                                 // Tiles are added as watermark artifacts, not as
@@ -1098,10 +1111,11 @@ namespace PDFwatermarkMethod
                     // A quarter-turn limits the width by the cell height and the height by the
                     // cell width.
                     Define.EnumImgRotate2 nAngle = (Define.EnumImgRotate2)int.Parse(strWatermarkRotate);
+                    // Each page is limited from the image's own size, not from an earlier page's.
+                    nWidth = bmpTemp.Width;
+                    nHeight = bmpTemp.Height;
                     if (nAngle == Define.EnumImgRotate2.ROTATE_90 || nAngle == Define.EnumImgRotate2.ROTATE_270)
                     {
-                        // nWidth and nHeight carry over between pages. Once limited by a small
-                        // page, they stay limited on later pages.
                         nWidth = (nWidth > nRectHeight ? nRectHeight : nWidth);
                         nHeight = (nHeight > nRectWidth ? nRectWidth : nHeight);
                     }
@@ -1193,7 +1207,9 @@ namespace PDFwatermarkMethod
             if (rect == Rectangle.Empty)
             {
                 bmp = new Bitmap(1, 1);
-                SizeF size = Graphics.FromImage(bmp).MeasureString(text, font, PointF.Empty, format);
+                SizeF size;
+                using (Graphics measure = Graphics.FromImage(bmp))
+                    size = measure.MeasureString(text, font, PointF.Empty, format);
                 // One pixel is added to each measured dimension, truncating the fraction, so the
                 // text fits: 412.3 x 95.6 gives 413 x 96.
                 int totalWidth = (int)(size.Width + 1);
@@ -1210,9 +1226,13 @@ namespace PDFwatermarkMethod
             Brush brush = new SolidBrush(fontcolor);
             // The background is filled first. With Color.Transparent the untouched area stays
             // transparent in the PNG.
-            g.FillRectangle(new SolidBrush(backColor), rect);
+            Brush backBrush = new SolidBrush(backColor);
+            g.FillRectangle(backBrush, rect);
 
             g.DrawString(text, font, brush, rect, format);
+            backBrush.Dispose();
+            brush.Dispose();
+            g.Dispose();
 
             return bmp;
         }

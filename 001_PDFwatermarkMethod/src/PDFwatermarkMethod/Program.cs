@@ -47,7 +47,7 @@ namespace PDFwatermarkMethod
                     fs1 = new FileStream(pdfPath, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
                 }
                 // A watermark type other than "1" or "2" skips both branches, saves nothing and
-                // exits with 0.
+                // exits with -1.
                 if (waterType == "1")
                 {
                     /*
@@ -78,14 +78,16 @@ namespace PDFwatermarkMethod
                     // The fourth argument (resultPass) is passed as the page range, so it is read
                     // as a list like "1,3" or "2-5"; empty means every page.
                     addPdfWaterText(pdfFile, resultPass, hidDocWatermakrtext, hidDocWatermarkFontFamily, hidDocWatermarkFontSize, hidDocWatermarkColor, hidDocWatermakrPos, hidDocWatermarkAlpha, hidDocWatermarkRotate);
-                    // The shared stream is closed before Save so the output path is no longer held
-                    // open by this process when it is rewritten.
+                    // A document loaded from the shared stream is saved back into that stream
+                    // before it is closed; any other is saved to the output path.
                     if (fs1 != null)
                     {
+                        pdfFile.Save();
                         fs1.Close();
                         fs1.Dispose();
                     }
-                    pdfFile.Save(PdfResultPath);
+                    else
+                        pdfFile.Save(PdfResultPath);
                 }
                 else if (waterType == "2")
                 {
@@ -115,10 +117,16 @@ namespace PDFwatermarkMethod
                     addPdfWaterImage(pdfFile, resultPass, hidDocWatermakrFilePath, hidDocWatermakrPos, hidDocWatermakrAlpha, hidDocWatermakrrotate, hidDocWatermakrScale, isHiddenDocWatermakrFix);
                     if (fs1 != null)
                     {
+                        pdfFile.Save();
                         fs1.Close();
                         fs1.Dispose();
                     }
-                    pdfFile.Save(PdfResultPath);
+                    else
+                        pdfFile.Save(PdfResultPath);
+                }
+                else
+                {
+                    Program.intResult = -1;
                 }
 
             }
@@ -216,6 +224,7 @@ namespace PDFwatermarkMethod
                     graphics.DrawImage(nativeBmp, 0, 0, resizedImg.Width, resizedImg.Height);
                 }
 
+                bitmap.Dispose();
                 bitmap = resizedImg;
             }
             for (int i = 0; i < lstMarkPage.Count; i++)
@@ -271,6 +280,10 @@ namespace PDFwatermarkMethod
                     PdfWatermark2.PdfPageAddWatermarkByImg(pdfPage, bitmap, position, opacity, rotate, scale, isFix);
                 }
             }
+            // The resized bitmap of the non-filled case and the source image, which holds the
+            // file, are released once every page is marked.
+            bitmap?.Dispose();
+            nativeBmp.Dispose();
 
         }
 

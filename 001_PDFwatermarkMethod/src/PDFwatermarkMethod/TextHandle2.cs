@@ -33,6 +33,7 @@ namespace PDFwatermarkMethod
             // Text is always drawn in black on a transparent background here, whatever colour the
             // caller uses.
             TextToBitmap(strText, out OutBmp, font, ImgRect, Color.Black, Color.Transparent, nImgTransparent);
+            font.Dispose();
             if (OutBmp == null)
             {
                 return nResult;
@@ -73,8 +74,11 @@ namespace PDFwatermarkMethod
                 {
                     g.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAlias;
                     Brush fontBrush = new SolidBrush(fontcolor);
-                    g.FillRectangle(new SolidBrush(backColor), r);
+                    Brush backBrush = new SolidBrush(backColor);
+                    g.FillRectangle(backBrush, r);
                     g.DrawString(strText, font, fontBrush, r, sf);
+                    fontBrush.Dispose();
+                    backBrush.Dispose();
                 }
 
                 // 调整
