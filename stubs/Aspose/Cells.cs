@@ -127,9 +127,17 @@ namespace Aspose.Cells
             Sheet = source.Sheet.CopyTo(book, name, position);
         }
 
-        public void AutoFitRows() { Sheet.Rows().AdjustToContents(); }
+        /// <summary>With OnlyAuto, rows whose height was set (it differs from the sheet's default) keep it.</summary>
+        public void AutoFitRows(AutoFitterOptions options)
+        {
+            foreach (IXLRow row in Sheet.Rows().Where(r => !options.OnlyAuto || r.Height == Sheet.RowHeight))
+            {
+                row.AdjustToContents();
+            }
+        }
 
-        public void AutoFitColumns() { Sheet.Columns().AdjustToContents(); }
+        /// <summary>OnlyAuto speaks of rows only: every column is fitted.</summary>
+        public void AutoFitColumns(AutoFitterOptions options) { Sheet.Columns().AdjustToContents(); }
     }
 
     public class Cells

@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using Common.Method;
 using Xunit;
 using static Toolkit.Tests.Suite;
@@ -69,7 +71,8 @@ namespace Toolkit.Tests
             Assert.Equal(0, GetPage(pdf, output, "1", "pdf", "", "1", ini).Exit);
 
             string text = File.ReadAllText(ini);
-            Assert.StartsWith("[progress]\r\nprogress=10\r\n[outputfiles]\r\nfile_0=" + output + "\r\n", text);
+            // The shorter new text leaves nothing of the old one behind.
+            Assert.Equal("[progress]\r\nprogress=10\r\n[outputfiles]\r\nfile_0=" + output + "\r\n", text);
             Assert.DoesNotContain("old_name", text.Replace("\0", ""));
             Assert.Equal("1|10", Run("ReadData.exe", "status", ini).Output);
         }
@@ -127,6 +130,24 @@ namespace Toolkit.Tests
                 Assert.Equal(new Size(2480, 5 * 3509), picture.Size);
             }
             Assert.Equal(output, Run("ReadData.exe", "outfile", ini).Output);
+
+            // Past 50000 pixels the last picture starts a second part, out_1.png, in the output's format.
+            string first = MakeImage(Path.Combine(dir, "a.png"), 10, 30000, Color.Red);
+            string second = MakeImage(Path.Combine(dir, "b.png"), 10, 30000, Color.Blue);
+            string parts;
+            using (SuiteDomain suite = new SuiteDomain())
+            {
+                parts = suite.Helpers.LongPic(new List<string> { first, second }, Path.Combine(dir, "out.png"));
+            }
+            Assert.Equal(2, parts.Split(',').Length);
+            foreach (string part in new[] { "out.png", "out_1.png" })
+            {
+                Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, File.ReadAllBytes(Path.Combine(dir, part)).Take(4));
+                using (Bitmap picture = new Bitmap(Path.Combine(dir, part)))
+                {
+                    Assert.Equal(new Size(10, 30000), picture.Size);
+                }
+            }
         }
 
         [Fact]
@@ -189,6 +210,8 @@ namespace Toolkit.Tests
     public class ToLongPicCalls : MarshalByRefObject
     {
         public void ToGif(string folder, string outPath) { ToLongPic.toGifWithFolder(folder, outPath); }
+
+        public string LongPic(List<string> paths, string outPath) { return ToLongPic.toLongPicByPaths(paths, outPath); }
 
         public string AddWater(string pdf) { return ToLongPic.pdfAddWaterLocalImg(pdf, "", ""); }
 

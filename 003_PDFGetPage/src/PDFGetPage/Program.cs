@@ -552,9 +552,9 @@ namespace PDFGetPage
             }
             try
             {
-                // FileMode.Open needs the file to exist. GetText has already created it if it was
-                // missing.
-                using (FileStream filestream = new FileStream(fileName, FileMode.Open, FileAccess.Write, FileShare.ReadWrite))
+                // FileMode.Truncate needs the file to exist (GetText has already created it if it was
+                // missing) and empties it, so a shorter text leaves nothing of the old one behind.
+                using (FileStream filestream = new FileStream(fileName, FileMode.Truncate, FileAccess.Write, FileShare.ReadWrite))
                 {
                     using (StreamWriter streamwriter = new StreamWriter(filestream, new UTF8Encoding(false)))
                     {
@@ -720,8 +720,8 @@ namespace PDFGetPage
                 autoFitterOption.AutoFitMergedCellsType = AutoFitMergedCellsType.None;//它是用于确定是否自动调整合并行和列的宽度和高度的属性
                 autoFitterOption.AutoFitWrappedTextType = AutoFitWrappedTextType.Paragraph;
                 autoFitterOption.OnlyAuto = true;
-                worksheet.AutoFitRows();
-                worksheet.AutoFitColumns();
+                worksheet.AutoFitRows(autoFitterOption);
+                worksheet.AutoFitColumns(autoFitterOption);
             }
             xlsxbk.Save(outPath);
         }
@@ -795,7 +795,7 @@ namespace PDFGetPage
             nNewImgHeight = nNewImgWidth = nPictureProportion;
             if (nImgWidth > nWidth || nImgHeight > nHigth)
             {
-                if (((nImgWidth / nImgHeight) > (nWidth / nHigth)))
+                if ((((double)nImgWidth / nImgHeight) > (nWidth / nHigth)))
                 {
                     nNewImgHeight = nNewImgWidth = (nWidth / (double)nImgWidth) * nPictureProportion;
                 }
@@ -1014,7 +1014,7 @@ namespace PDFGetPage
             Aspose.Words.Document sectionDoc = new Aspose.Words.Document();
             for (int i = 1; i <= pageTime; i++)
             {
-                foreach (Node n in sectionDoc.ChildNodes)
+                foreach (Node n in sectionDoc.ChildNodes.ToArray())
                 {
                     n.Remove();
                 }
@@ -1065,7 +1065,7 @@ namespace PDFGetPage
             }
 
             Aspose.Words.Document newDoc = new Aspose.Words.Document();
-            foreach (Node n in newDoc.ChildNodes)
+            foreach (Node n in newDoc.ChildNodes.ToArray())
             {
                 n.Remove();
             }

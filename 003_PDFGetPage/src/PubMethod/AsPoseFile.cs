@@ -16,9 +16,10 @@ namespace PubMethod
             {
                 return;
             }
+            System.IO.FileStream tempFileStream = null;
             try
             {
-                System.IO.FileStream tempFileStream = new System.IO.FileStream(filesPath, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite);
+                tempFileStream = new System.IO.FileStream(filesPath, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite);
                 #region 判断是否是pdf，进行不同方式
                 switch (System.IO.Path.GetExtension(filesPath).ToLower())
                 {
@@ -35,12 +36,14 @@ namespace PubMethod
                         ifopen = true;
                         break;
                     default:
+                        tempFileStream.Dispose();
                         break;
                 }
                 #endregion
             }
             catch
             {
+                tempFileStream?.Dispose();
             }
         }
 

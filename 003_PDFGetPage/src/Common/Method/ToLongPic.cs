@@ -24,6 +24,8 @@ namespace Common.Method
 
         private static void RunProcess(string fileName, string arguments)
         {
+            // A tool that cannot be started is reported to the caller once the thread has ended.
+            Exception error = null;
             Thread thread = new Thread(() =>
             {
                 try
@@ -33,12 +35,17 @@ namespace Common.Method
                         process.WaitForExit();
                     }
                 }
-                catch (System.ComponentModel.Win32Exception)
+                catch (System.ComponentModel.Win32Exception e)
                 {
+                    error = e;
                 }
             });
             thread.Start();
             thread.Join();
+            if (error != null)
+            {
+                throw error;
+            }
         }
 
         private static string QuoteArgument(string arg)
@@ -99,7 +106,10 @@ namespace Common.Method
         {
             Thread thread = new Thread(() =>
             {
-                Process.Start(new ProcessStartInfo("cmd.exe", "/S /C " + command) { CreateNoWindow = true, UseShellExecute = true, WindowStyle = ProcessWindowStyle.Hidden }).WaitForExit();
+                using (Process process = Process.Start(new ProcessStartInfo("cmd.exe", "/S /C " + command) { CreateNoWindow = true, UseShellExecute = true, WindowStyle = ProcessWindowStyle.Hidden }))
+                {
+                    process.WaitForExit();
+                }
             });
             thread.Start();
             thread.Join();
@@ -110,7 +120,7 @@ namespace Common.Method
             string tempPDF = Path.Combine(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TEMP"), Guid.NewGuid() + ".pdf");
             string watermarkExe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PDFwatermark.exe");
 
-            string[] exeArg = new string[] { filePath, "", tempPDF,pageRange, "2" };
+            string[] exeArg = new string[] { filePath, password, tempPDF,pageRange, "2" };
             StartProcess(watermarkExe, exeArg);
             return tempPDF;
         }
@@ -161,6 +171,10 @@ namespace Common.Method
             }
             RunGifConvert(convertPath, gifFiles, outPath, index);
             #endregion
+            if (delFolder)
+            {
+                Directory.Delete(folder, true);
+            }
 
         }
 
@@ -185,6 +199,7 @@ namespace Common.Method
             List<string> fileNames = new List<string>();
             string outPaths = "";
             int picIndex = 0;
+            int itemCount = 0;
 
             string tempLongPic = Path.Combine(getTempDir(), GetTimeStamp());
             if (!Directory.Exists(tempLongPic))
@@ -203,11 +218,11 @@ namespace Common.Method
                         string tempOutPath = outPath;
                         if (picIndex > 0)
                         {
-                            tempOutPath = Path.GetDirectoryName(outPath) + "\\" + Path.GetFileName(outPath) + "_" + picIndex + Path.GetExtension(outPath);
+                            tempOutPath = Path.GetDirectoryName(outPath) + "\\" + Path.GetFileNameWithoutExtension(outPath) + "_" + picIndex + Path.GetExtension(outPath);
                         }
                         outPaths += ("," + tempOutPath);
 
-                        string tempOutFile = Path.Combine(tempLongPic, GetTimeStamp() + "." + Path.GetExtension(outPath));
+                        string tempOutFile = Path.Combine(tempLongPic, GetTimeStamp() + Path.GetExtension(outPath));
                         MergeImages(fileNames, tempOutFile);
                         CopyOutput(tempOutFile, tempOutPath);
                         picIndex++;
@@ -218,20 +233,20 @@ namespace Common.Method
                     else
                     {
                         fileNames.Add(item);
-
-                        if (imgPaths.IndexOf(item) >= imgPaths.Count - 1)
+                    }
+                    // The last picture closes the last part, also when it has just started one.
+                    if (++itemCount == imgPaths.Count)
+                    {
+                        string tempOutPath = outPath;
+                        if (picIndex > 0)
                         {
-                            string tempOutPath = outPath;
-                            if (picIndex > 0)
-                            {
-                                tempOutPath = Path.GetDirectoryName(outPath) + "\\" + Path.GetFileName(outPath) + "_" + picIndex + Path.GetExtension(outPath);
-                            }
-                            outPaths += ("," + tempOutPath);
-
-                            string tempOutFile = Path.Combine(tempLongPic, GetTimeStamp() + ".jpg");
-                            MergeImages(fileNames, tempOutFile);
-                            CopyOutput(tempOutFile, tempOutPath);
+                            tempOutPath = Path.GetDirectoryName(outPath) + "\\" + Path.GetFileNameWithoutExtension(outPath) + "_" + picIndex + Path.GetExtension(outPath);
                         }
+                        outPaths += ("," + tempOutPath);
+
+                        string tempOutFile = Path.Combine(tempLongPic, GetTimeStamp() + Path.GetExtension(outPath));
+                        MergeImages(fileNames, tempOutFile);
+                        CopyOutput(tempOutFile, tempOutPath);
                     }
                     #endregion
 
