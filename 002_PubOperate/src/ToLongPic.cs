@@ -77,7 +77,11 @@ namespace PubOperate
                         string saveIni = Path.Combine(tempDir, "nouseIni");
                         //按照页码选取
                         List<int> num = new List<int>();
-                        // When pageRange is empty, num stays empty and the saved PDF has no pages.
+                        // An empty pageRange takes every page.
+                        if (string.IsNullOrEmpty(pageRange))
+                        {
+                            pageRange = "1-" + apf.pdfFile.Pages.Count;
+                        }
                         if (!string.IsNullOrEmpty(pageRange))
                         {
                             num = Fpagenum.GetPage(pageRange, apf.pdfFile.Pages.Count);
@@ -163,7 +167,11 @@ namespace PubOperate
                     if (p != null) p.WaitForExit();
                 }
             }
-            catch (System.ComponentModel.Win32Exception) { }
+            catch (System.ComponentModel.Win32Exception e)
+            {
+                // A tool that cannot start fails the caller instead of passing for success.
+                throw new InvalidOperationException("Cannot start " + fileName, e);
+            }
         }
         private static void CopyResult(string source, string dest)
         {
@@ -181,8 +189,10 @@ namespace PubOperate
             // so the call stays synchronous.
             Thread t = new Thread(new ThreadStart(() =>
             {
-                Process p = System.Diagnostics.Process.Start(new ProcessStartInfo("cmd.exe", "/S /C " + command) { CreateNoWindow = true, UseShellExecute = true, WindowStyle = ProcessWindowStyle.Hidden });
-                p.WaitForExit();
+                using (Process p = System.Diagnostics.Process.Start(new ProcessStartInfo("cmd.exe", "/S /C " + command) { CreateNoWindow = true, UseShellExecute = true, WindowStyle = ProcessWindowStyle.Hidden }))
+                {
+                    p.WaitForExit();
+                }
             }));
             t.Start();
             t.Join();
@@ -191,7 +201,7 @@ namespace PubOperate
         {
             string temppdf = Path.Combine(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TEMP"), Guid.NewGuid() + ".pdf");
             string runFilePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PDFwatermark.exe");
-            string[] args = { filePath, "", temppdf, pageRange, "2" };
+            string[] args = { filePath, password, temppdf, pageRange, "2" };
             StartProcess(runFilePath, args);
             return temppdf;
         }
@@ -220,21 +230,20 @@ namespace PubOperate
             string[] strNames = Directory.GetFiles(folder);
             long len = 0;
             // Each GIF batch is kept under 10 MB of source file size. A single file of that size
-            // or larger still closes the current batch and starts a new one on its own.
+            // or larger still closes the current batch and starts a new one on its own; as the
+            // first file it starts the first batch.
             int maxCount = 1024 * 1024 * 10;
             int pageNum = 0;
             string convertAll = "";
             foreach (var i in Path.GetFiles())
             {
-                if (len + i.Length < maxCount)
+                if (len + i.Length < maxCount || convertAll.Length == 0)
                 {
                     convertAll += " " + QuoteArg(i.FullName);
                     len += i.Length;
                 }
                 else
                 {
-                    // If the very first file already exceeds the limit, convertAll is empty here
-                    // and Substring(1) throws.
                     convertAll = convertAll.Substring(1);
                     RunProcess(magickPath, string.Format("convert -delay 20 {0} -loop 0 {1}", convertAll, QuoteArg(outPath + "_" + pageNum + ".gif")));
                     convertAll = " " + QuoteArg(i.FullName);
@@ -242,9 +251,18 @@ namespace PubOperate
                     pageNum++;
                 }
             }
-            // Strips the leading space. An empty folder leaves convertAll empty, and this throws.
+            // An empty folder makes no GIF.
+            if (convertAll.Length == 0)
+            {
+                return;
+            }
+            // Strips the leading space.
             convertAll = convertAll.Substring(1);
             RunProcess(magickPath, string.Format("convert -delay 20 {0} -loop 0 {1}", convertAll, QuoteArg(outPath + "_" + pageNum + ".gif")));
+            if (delFolder)
+            {
+                Directory.Delete(folder, true);
+            }
         }
 
         /// <summary>
@@ -258,6 +276,7 @@ namespace PubOperate
             string sPath = "";
             string result = "";
             int pageNum = 0;
+            int itemCount = 0;
             //临时目录
             string tempDir = Path.Combine(pubMethod.getTempDir(), pubMethod.GetTimeStamp());
             if (!Directory.Exists(tempDir))
@@ -274,14 +293,13 @@ namespace PubOperate
                     sPath = sPath.Trim();
                     string newFile = outPath;
                     // The first segment keeps outPath as it is; later ones become name_N plus the
-                    // extension. Because GetFileName keeps the extension, out.jpg gives
-                    // out.jpg_1.jpg.
+                    // extension: out.jpg gives out_1.jpg.
                     if (pageNum > 0)
                         newFile = Path.GetDirectoryName(outPath)
-                             + @"\" + Path.GetFileName(outPath)
+                             + @"\" + Path.GetFileNameWithoutExtension(outPath)
                              + "_" + pageNum + Path.GetExtension(outPath);
                     result += "," + newFile;
-                    string tempJpg = Path.Combine(tempDir, pubMethod.GetTimeStamp() + ".jpg");
+                    string tempJpg = Path.Combine(tempDir, pubMethod.GetTimeStamp() + Path.GetExtension(outPath));
                     runMergeImg(sPath, tempJpg);
                     CopyResult(tempJpg, newFile);
                     pageNum++;
@@ -293,20 +311,20 @@ namespace PubOperate
                 else
                 {
                     sPath += " " + QuoteArg(pth);
-                    // IndexOf finds the first match, so a path listed twice can end the list early
-                    // or skip the final merge.
-                    if (imgPaths.IndexOf(pth) >= imgPaths.Count - 1)
-                    {
-                        string newFile = outPath;
-                        if (pageNum > 0)
-                            newFile = Path.GetDirectoryName(outPath)
-                             + @"\" + Path.GetFileName(outPath)
-                             + "_" + pageNum + Path.GetExtension(outPath);
-                        result += "," + newFile;
-                        string tempJpg = Path.Combine(tempDir, pubMethod.GetTimeStamp() + ".jpg");
-                        runMergeImg(sPath, tempJpg);
-                        CopyResult(tempJpg, newFile);
-                    }
+                }
+                // The last image, counted by place so that a path listed twice does not end the
+                // list early, closes the last segment, also when it has just started one.
+                if (++itemCount == imgPaths.Count)
+                {
+                    string newFile = outPath;
+                    if (pageNum > 0)
+                        newFile = Path.GetDirectoryName(outPath)
+                         + @"\" + Path.GetFileNameWithoutExtension(outPath)
+                         + "_" + pageNum + Path.GetExtension(outPath);
+                    result += "," + newFile;
+                    string tempJpg = Path.Combine(tempDir, pubMethod.GetTimeStamp() + Path.GetExtension(outPath));
+                    runMergeImg(sPath, tempJpg);
+                    CopyResult(tempJpg, newFile);
                 }
                 hSum += img.Height;
                 if (img != null) img.Dispose();

@@ -15,7 +15,7 @@ namespace PubOperate
         /// the process as it can.
         /// </summary>
         [DllImport("kernel32.dll", EntryPoint = "SetProcessWorkingSetSize", SetLastError = true, CharSet = CharSet.Ansi)]
-        public static extern int SetProcessWorkingSetSize(IntPtr process, int minSize, int maxSize);
+        public static extern int SetProcessWorkingSetSize(IntPtr process, IntPtr minSize, IntPtr maxSize);
         /// <summary> memory Dispose. </summary>
         /// <param name="objClass"></param>
         public static void memoryDispose(Object objClass = null)
@@ -27,7 +27,7 @@ namespace PubOperate
                 GC.SuppressFinalize(objClass);
             // The kernel32 call is made only on NT platforms.
             if (Environment.OSVersion.Platform == PlatformID.Win32NT)
-                SetProcessWorkingSetSize(System.Diagnostics.Process.GetCurrentProcess().Handle, -1, -1);
+                SetProcessWorkingSetSize(System.Diagnostics.Process.GetCurrentProcess().Handle, new IntPtr(-1), new IntPtr(-1));
         }
         /// <summary> 删除指定文件夹 </summary>
         /// <param name="folderName">文件夹</param>
@@ -86,6 +86,7 @@ namespace PubOperate
                             fontNameList[key] = fontFile;  
                     }
                     catch { }
+                    finally { privateFonts.Dispose(); }
                 }
             }
             _RegistryKey.Close();
