@@ -35,11 +35,11 @@ namespace PDFwatermarkMethod
             // untouched.
             if (1 == waterType)
             {
-                return PDFwatermarkMethod.PdfWatermark2.watermarkTxt(pdfFile, waterText, pdfPath, tempFolder);
+                return watermarkTxt(pdfFile, waterText, pdfPath, tempFolder);
             }
             else if (2 == waterType || waterType == 3)
             {
-                return PDFwatermarkMethod.PdfWatermark2.watermarkImg(pdfFile, waterText, pdfPath, tempFolder, nWidth, nHeight);
+                return watermarkImg(pdfFile, waterText, pdfPath, tempFolder, nWidth, nHeight);
             }
             // -1 means an unknown type. Both handlers also return -1 on failure, so the caller
             // cannot tell the two cases apart.
@@ -72,7 +72,7 @@ namespace PDFwatermarkMethod
             double opacity = 0.5;
             // The temporary PNG has a name of its own, so calls into the same tempFolder never
             // share a file.
-            string iamgePath = Path.Combine(tempFolder, Guid.NewGuid() + ".png");
+            string imagePath = Path.Combine(tempFolder, Guid.NewGuid() + ".png");
             ///文字变图片
             Bitmap srcImg = TextToBitmap(waterText, font, Rectangle.Empty, Color.Black, Color.Transparent);
             font.Dispose();
@@ -82,10 +82,10 @@ namespace PDFwatermarkMethod
             srcImg = Rotate(srcImg, 45);
             textImg.Dispose();
             //保存图片
-            srcImg.Save(iamgePath, ImageFormat.Png);
+            srcImg.Save(imagePath, ImageFormat.Png);
             // The stamp is built from the file path, so the PNG must exist until pdfFile.Save has
             // run. That is why the delete comes only after the save.
-            ImageStamp imgStamp = new ImageStamp(iamgePath);
+            ImageStamp imgStamp = new ImageStamp(imagePath);
             imgStamp.Background = false;
             // Zero indents put the stamp at the page origin of each page.
             imgStamp.XIndent = 0;
@@ -106,7 +106,7 @@ namespace PDFwatermarkMethod
                 pdfFile.Save(pdfPath);
                 // The temporary image is deleted only after a successful save. If the save throws,
                 // the file stays in tempFolder.
-                File.Delete(iamgePath);
+                File.Delete(imagePath);
                 return 0;
             }
             catch
@@ -241,7 +241,7 @@ namespace PDFwatermarkMethod
                     // The scale is a percentage added to the size. Size 20 with scale 50 gives 20
                     // + 10 = 30, and scale -50 gives 10. Only the integer part of the increment is
                     // kept.
-                    float fSize = nFontSize * (nImgScale / 100.0f); ; //设置字号调整比例
+                    float fSize = nFontSize * (nImgScale / 100.0f); //设置字号调整比例
                     nFontSize = nFontSize + (int)fSize;
                 }
                 Font font = TextHandle2.CreateTextFont(strFontName, nFontSize);
@@ -257,14 +257,14 @@ namespace PDFwatermarkMethod
 
 
                 //九宫格每块宽、高
-                int nRectWidth = (int)Math.Ceiling((double)pdfPage.BleedBox.Width / 3);
-                int nRectHeight = (int)Math.Ceiling((double)pdfPage.BleedBox.Height / 3);
+                int nRectWidth = (int)Math.Ceiling(pdfPage.BleedBox.Width / 3);
+                int nRectHeight = (int)Math.Ceiling(pdfPage.BleedBox.Height / 3);
                 // For pages rotated by 90 or 270 the cell width and height swap, so the grid
                 // follows the page as displayed.
                 if (pdfPage.Rotate == Rotation.on270 || pdfPage.Rotate == Rotation.on90)
                 {
-                    nRectWidth = (int)Math.Ceiling((double)pdfPage.BleedBox.Height / 3);
-                    nRectHeight = (int)Math.Ceiling((double)pdfPage.BleedBox.Width / 3);
+                    nRectWidth = (int)Math.Ceiling(pdfPage.BleedBox.Height / 3);
+                    nRectHeight = (int)Math.Ceiling(pdfPage.BleedBox.Width / 3);
                 }
 
                 // The centre cell is the default origin. It stays in effect for any position value
@@ -540,25 +540,24 @@ namespace PDFwatermarkMethod
                 // rect is empty. The doubled-font drawing is then scaled into it.
                 SizeF size = MeasureText(strText, font, PointF.Empty, format);
                 int totalWidth = (int)Math.Ceiling(size.Width);
-                int totleHeight = (int)Math.Ceiling(size.Height);
+                int totalHeight = (int)Math.Ceiling(size.Height);
                 // An empty rect is replaced by the measured size.
                 if (rect == Rectangle.Empty)
                 {
-                    rect = new Rectangle(0, 0, totalWidth, totleHeight);
+                    rect = new Rectangle(0, 0, totalWidth, totalHeight);
                 }
 
                 //设置背景色为透明，绘制在一张和文字同等大小的矩形图片上
                 float transparent = nImgTransparent / 100f;
-                Rectangle rectPicture = new Rectangle(0, 0, rect.Width, rect.Height);
-                OutBmp = new Bitmap(rectPicture.Width, rectPicture.Height);
+                OutBmp = new Bitmap(rect.Width, rect.Height);
 
                 SizeF sizeBig = MeasureText(strText, fontBig, PointF.Empty, format);
                 int totalWidthBig = (int)Math.Ceiling(sizeBig.Width);
-                int totleHeightBig = (int)Math.Ceiling(sizeBig.Height);
+                int totalHeightBig = (int)Math.Ceiling(sizeBig.Height);
 
                 // The large canvas is drawn first with the background colour. With
                 // Color.Transparent the area around the glyphs stays fully transparent.
-                Bitmap bitmapBig = new Bitmap(totalWidthBig, totleHeightBig);
+                Bitmap bitmapBig = new Bitmap(totalWidthBig, totalHeightBig);
 
                 using (Graphics graphicsBig = Graphics.FromImage(bitmapBig))
                 {
@@ -566,9 +565,9 @@ namespace PDFwatermarkMethod
 
                     Brush brush1 = new SolidBrush(fontcolor);
                     Brush brush2 = new SolidBrush(backColor);
-                    graphicsBig.FillRectangle(brush2, new Rectangle(0, 0, totalWidthBig, totleHeightBig));
+                    graphicsBig.FillRectangle(brush2, new Rectangle(0, 0, totalWidthBig, totalHeightBig));
 
-                    graphicsBig.DrawString(strText, fontBig, brush1, new Rectangle(0, 0, totalWidthBig, totleHeightBig), format);
+                    graphicsBig.DrawString(strText, fontBig, brush1, new Rectangle(0, 0, totalWidthBig, totalHeightBig), format);
                     brush1.Dispose();
                     brush2.Dispose();
                 }
@@ -607,12 +606,12 @@ namespace PDFwatermarkMethod
         {
             // A 1 x 1 bitmap exists only to obtain a Graphics for measuring. Its pixel size does
             // not affect the result.
-            Bitmap btmpSzie = null;
+            Bitmap bmpMeasure = null;
             SizeF size = new SizeF(0, 0);
             try
             {
-                btmpSzie = new Bitmap(1, 1);
-                using (Graphics g = Graphics.FromImage(btmpSzie))
+                bmpMeasure = new Bitmap(1, 1);
+                using (Graphics g = Graphics.FromImage(bmpMeasure))
                 {
                     // On any exception the size stays 0 x 0, which callers turn into zero-sized
                     // bitmaps.
@@ -624,10 +623,10 @@ namespace PDFwatermarkMethod
             }
             finally
             {
-                if (btmpSzie != null)
+                if (bmpMeasure != null)
                 {
-                    btmpSzie.Dispose();
-                    btmpSzie = null;
+                    bmpMeasure.Dispose();
+                    bmpMeasure = null;
                 }
             }
             return size;
@@ -675,13 +674,13 @@ namespace PDFwatermarkMethod
                 }
 
                 //九宫格每块宽、高
-                int nRectWidth = (int)Math.Ceiling((double)pdfPage.BleedBox.Width / 3);
-                int nRectHeight = (int)Math.Ceiling((double)pdfPage.BleedBox.Height / 3);
+                int nRectWidth = (int)Math.Ceiling(pdfPage.BleedBox.Width / 3);
+                int nRectHeight = (int)Math.Ceiling(pdfPage.BleedBox.Height / 3);
                 // Quarter-turned pages swap cell width and height, as in the text path.
                 if (pdfPage.Rotate == Rotation.on270 || pdfPage.Rotate == Rotation.on90)
                 {
-                    nRectWidth = (int)Math.Ceiling((double)pdfPage.BleedBox.Height / 3);
-                    nRectHeight = (int)Math.Ceiling((double)pdfPage.BleedBox.Width / 3);
+                    nRectWidth = (int)Math.Ceiling(pdfPage.BleedBox.Height / 3);
+                    nRectHeight = (int)Math.Ceiling(pdfPage.BleedBox.Width / 3);
                 }
 
                 int nDesX = nRectWidth;
@@ -769,7 +768,7 @@ namespace PDFwatermarkMethod
                 bmp = WatermarkBmp;
                 // The bitmap keeps its rotated size at 96 dpi, with the transparency percentage
                 // applied by ImageHandle2.ImageCompress.
-                ImageHandle2.ImageCompress(WatermarkBmp, out WatermarkBmp, WatermarkBmp.Width, WatermarkBmp.Height, 96, 96, int.Parse(strWatermarkTrans));
+                ImageHandle2.ImageCompress(WatermarkBmp, out WatermarkBmp, WatermarkBmp.Width, WatermarkBmp.Height, (float)Define.IMAGEDPI2.IMAGE_DPI_96, (float)Define.IMAGEDPI2.IMAGE_DPI_96, int.Parse(strWatermarkTrans));
 
                 // The result of the last stamp call is returned. Parse errors before it leave -1.
                 nRet = PdfAddStamp(pdfPage, WatermarkBmp, (Define.EnumWatermarkPos2)WatermarkPos, nDesX, nDesY, nRectWidth, nRectHeight);
@@ -864,10 +863,8 @@ namespace PDFwatermarkMethod
                                                 // upward, so the y coordinate is flipped: page
                                                 // height − row offset − height of the kept part.
                                                 imageStamp2.YIndent = nDesHeight - nDesY - nRectHeight;/*Y坐标*/
-                                                {
-                                                    if (imageStamp2.YIndent < 0)
-                                                        imageStamp2.YIndent = 0;
-                                                }
+                                                if (imageStamp2.YIndent < 0)
+                                                    imageStamp2.YIndent = 0;
 
                                                 WatermarkArtifact watermark2 = new WatermarkArtifact();
                                                 // A tile cut at the bottom edge keeps its top part,
@@ -900,10 +897,8 @@ namespace PDFwatermarkMethod
                                             imageStamp2.Height = nRectHeight;/*图片高度*/
                                             imageStamp2.XIndent = nDesX;/*X坐标*/
                                             imageStamp2.YIndent = nDesHeight - nDesY - imgHeight;/*Y坐标*/
-                                            {
-                                                if (imageStamp2.YIndent < 0)
-                                                    imageStamp2.YIndent = 0;
-                                            }
+                                            if (imageStamp2.YIndent < 0)
+                                                imageStamp2.YIndent = 0;
                                             WatermarkArtifact watermark2 = new WatermarkArtifact();
                                             watermark2.Position = new Aspose.Pdf.Point(nDesX, (nDesHeight - nDesY - imgHeight));
                                             watermark2.SetImage(stream2);
@@ -1130,7 +1125,7 @@ namespace PDFwatermarkMethod
                     {
                         // ImageDeal scales to the limited size, applies the transparency
                         // percentage and rotates by the angle, at 96 dpi.
-                        ImageHandle2.ImageDeal(bmpTemp, out bmp, nWidth, nHeight, 96, 96, int.Parse(strWatermarkTrans), (int)nAngle);
+                        ImageHandle2.ImageDeal(bmpTemp, out bmp, nWidth, nHeight, (float)Define.IMAGEDPI2.IMAGE_DPI_96, (float)Define.IMAGEDPI2.IMAGE_DPI_96, int.Parse(strWatermarkTrans), (int)nAngle);
                         if (bmp == null)
                         {
                             // continue still runs the finally block, so nothing leaks for a
@@ -1213,10 +1208,10 @@ namespace PDFwatermarkMethod
                 // One pixel is added to each measured dimension, truncating the fraction, so the
                 // text fits: 412.3 x 95.6 gives 413 x 96.
                 int totalWidth = (int)(size.Width + 1);
-                int totleHeight = (int)(size.Height + 1);
-                rect = new Rectangle(0, 0, totalWidth, totleHeight);
+                int totalHeight = (int)(size.Height + 1);
+                rect = new Rectangle(0, 0, totalWidth, totalHeight);
                 bmp.Dispose();
-                bmp = new Bitmap(totalWidth, totleHeight);
+                bmp = new Bitmap(totalWidth, totalHeight);
             }
             else
             {
@@ -1265,9 +1260,9 @@ namespace PDFwatermarkMethod
 
             //目标位图
             Bitmap dsImage = new Bitmap(W, H);
-            System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(dsImage);
-            g.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.Bilinear;
-            g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
+            Graphics g = Graphics.FromImage(dsImage);
+            g.InterpolationMode = InterpolationMode.Bilinear;
+            g.SmoothingMode = SmoothingMode.HighQuality;
 
             //计算偏移量
             Point Offset = new Point((W - w) / 2, (H - h) / 2);
@@ -1302,14 +1297,14 @@ namespace PDFwatermarkMethod
         /// <param name="b"></param>
         /// <param name="angle"></param>
         /// <returns></returns>
-        public static System.Drawing.Bitmap rotateImage(Bitmap b, float angle)
+        public static Bitmap rotateImage(Bitmap b, float angle)
         {
             // The output keeps the source size, so any angle other than 0 or 180 cuts off the
             // rotated corners.
             Bitmap tmp = new Bitmap(b.Width, b.Height);
 
             Graphics g = Graphics.FromImage(tmp);
-            g.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.NearestNeighbor;
+            g.InterpolationMode = InterpolationMode.NearestNeighbor;
             g.TranslateTransform((float)b.Width / 2, (float)b.Height / 2); //移动图像坐标到那个点
             g.RotateTransform(angle);  //旋转图像 
             g.TranslateTransform(-(float)b.Width / 2, -(float)b.Height / 2); //移动图像坐标到原始点

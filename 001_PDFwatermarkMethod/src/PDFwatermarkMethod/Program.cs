@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using Aspose.Pdf;
 using System.Drawing;
-
-using System.Security.Policy;
-using System.Drawing.Drawing2D;
 using Common.Define;
 
 namespace PDFwatermarkMethod
@@ -29,14 +26,14 @@ namespace PDFwatermarkMethod
                  * 0：待加水印PDF路径
                  * 1：加水印的密码
                  * 2：已加水印输出PDF路径
-                 * 3：输出密码
+                 * 3：水印页码范围（例如：1,3 或 2-5，空为全部页）
                  * 4：水印类型(或文字水印和图片水印)  1：PDF文字水印  2：PDF图片水印
                  * 
                  * */
                 string pdfPath = args.Length >= 1 ? args[0] : @"D:\download\download.pdf";
                 string pdfPass = args.Length >= 2 ? args[1] : "";
                 string PdfResultPath = args.Length >= 3 ? args[2] : @"C:\Users\demo\Desktop\download.pdf";
-                string resultPass = args.Length >= 4 ? args[3] : "";
+                string pageRange = args.Length >= 4 ? args[3] : "";
                 string waterType = args.Length >= 5 ? args[4] : "1";
 
                 // When input and output are the same path, the file is opened through a shared
@@ -59,11 +56,11 @@ namespace PDFwatermarkMethod
                      *11：水印透明度（例如：50）
                      *12：水印旋转角度（例如：10）
                      * */
-                    string hidDocWatermakrtext = args.Length >= 6 ? args[5] : "全能PDF";
+                    string hidDocWatermarkText = args.Length >= 6 ? args[5] : "全能PDF";
                     string hidDocWatermarkFontFamily = args.Length >= 7 ? args[6] : "宋体";
                     string hidDocWatermarkFontSize = args.Length >= 8 ? args[7] : "200";
                     string hidDocWatermarkColor = args.Length >= 9 ? args[8] : "#000000";
-                    string hidDocWatermakrPos = args.Length >= 10 ? args[9] : "10";
+                    string hidDocWatermarkPos = args.Length >= 10 ? args[9] : "10";
                     string hidDocWatermarkAlpha = args.Length >= 11 ? args[10] : "50";
                     string hidDocWatermarkRotate = args.Length >= 12 ? args[11] : "45";
 
@@ -75,9 +72,9 @@ namespace PDFwatermarkMethod
                     {
                         pdfFile = new Document(pdfPath, pdfPass);
                     }
-                    // The fourth argument (resultPass) is passed as the page range, so it is read
-                    // as a list like "1,3" or "2-5"; empty means every page.
-                    addPdfWaterText(pdfFile, resultPass, hidDocWatermakrtext, hidDocWatermarkFontFamily, hidDocWatermarkFontSize, hidDocWatermarkColor, hidDocWatermakrPos, hidDocWatermarkAlpha, hidDocWatermarkRotate);
+                    // The fourth argument is the page range, read as a list like "1,3" or "2-5";
+                    // empty means every page.
+                    addPdfWaterText(pdfFile, pageRange, hidDocWatermarkText, hidDocWatermarkFontFamily, hidDocWatermarkFontSize, hidDocWatermarkColor, hidDocWatermarkPos, hidDocWatermarkAlpha, hidDocWatermarkRotate);
                     // A document loaded from the shared stream is saved back into that stream
                     // before it is closed; any other is saved to the output path.
                     if (fs1 != null)
@@ -99,12 +96,12 @@ namespace PDFwatermarkMethod
                      *10：水印比例缩放 1~100(1：最小   100：最大)
                      *11：图片是否铺满 1：铺满
                     */
-                    string hidDocWatermakrFilePath = args.Length >= 6 ? args[5] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PDF水印.png");
-                    string hidDocWatermakrPos = args.Length >= 7 ? args[6] : "5";
-                    string hidDocWatermakrAlpha = args.Length >= 8 ? args[7] : "80";
-                    string hidDocWatermakrrotate = args.Length >= 9 ? args[8] : "0";
-                    string hidDocWatermakrScale = args.Length >= 10 ? args[9] : "80";
-                    string isHiddenDocWatermakrFix = args.Length >= 11 ? args[10] : "1";
+                    string hidDocWatermarkFilePath = args.Length >= 6 ? args[5] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PDF水印.png");
+                    string hidDocWatermarkPos = args.Length >= 7 ? args[6] : "5";
+                    string hidDocWatermarkAlpha = args.Length >= 8 ? args[7] : "80";
+                    string hidDocWatermarkRotate = args.Length >= 9 ? args[8] : "0";
+                    string hidDocWatermarkScale = args.Length >= 10 ? args[9] : "80";
+                    string isHiddenDocWatermarkFix = args.Length >= 11 ? args[10] : "1";
                     if (fs1 != null)
                     {
                         pdfFile = new Document(fs1, pdfPass);
@@ -114,7 +111,7 @@ namespace PDFwatermarkMethod
                         pdfFile = new Document(pdfPath, pdfPass);
                     }
                     // As in the text branch, the fourth argument is what selects the pages.
-                    addPdfWaterImage(pdfFile, resultPass, hidDocWatermakrFilePath, hidDocWatermakrPos, hidDocWatermakrAlpha, hidDocWatermakrrotate, hidDocWatermakrScale, isHiddenDocWatermakrFix);
+                    addPdfWaterImage(pdfFile, pageRange, hidDocWatermarkFilePath, hidDocWatermarkPos, hidDocWatermarkAlpha, hidDocWatermarkRotate, hidDocWatermarkScale, isHiddenDocWatermarkFix);
                     if (fs1 != null)
                     {
                         pdfFile.Save();

@@ -1,8 +1,6 @@
 using System;
 using System.Drawing;
 using Common.Define;
-using System.Security.Policy;
-using System.Drawing.Drawing2D;
 
 namespace PDFwatermarkMethod
 {
@@ -15,7 +13,7 @@ namespace PDFwatermarkMethod
         public static string m_strFontName = "宋体";
         public static int m_nFontSize = 26;
 
-        public static int TextDeal(string strText, out System.Drawing.Bitmap OutBmp, int nOutImgWidth, int nOutImgHeight, string strFontName, int nFontSize, int nImgTransparent, int nImgRotate)
+        public static int TextDeal(string strText, out Bitmap OutBmp, int nOutImgWidth, int nOutImgHeight, string strFontName, int nFontSize, int nImgTransparent, int nImgRotate)
         {
             int nResult = -1;
             OutBmp = null;
@@ -45,11 +43,11 @@ namespace PDFwatermarkMethod
             return nResult;
         }
 
-        private static int TextToBitmap(string strText, out System.Drawing.Bitmap OutBmp, Font font, Rectangle rect, Color fontcolor, Color backColor, int nImgTransparent)
+        private static int TextToBitmap(string strText, out Bitmap OutBmp, Font font, Rectangle rect, Color fontcolor, Color backColor, int nImgTransparent)
         {
             int nResult = -1;
             OutBmp = null;
-            System.Drawing.Bitmap bitmap = null;
+            Bitmap bitmap = null;
 
             try
             {
@@ -59,8 +57,8 @@ namespace PDFwatermarkMethod
                 // The drawing bitmap takes the measured text size, rounded up because Bitmap needs
                 // whole pixels. A failed measure gives 0x0, the Bitmap constructor throws, and the
                 // result stays -1.
-                int nWidth = (int)Math.Ceiling((double)stringSize.Width);
-                int nHeight = (int)Math.Ceiling((double)stringSize.Height);
+                int nWidth = (int)Math.Ceiling(stringSize.Width);
+                int nHeight = (int)Math.Ceiling(stringSize.Height);
 
                 // An empty target rectangle means the output keeps the measured text size.
                 if (rect == Rectangle.Empty)
@@ -69,7 +67,7 @@ namespace PDFwatermarkMethod
                 }
 
                 Rectangle r = new Rectangle(0, 0, nWidth, nHeight);
-                bitmap = new System.Drawing.Bitmap(r.Width, r.Height);
+                bitmap = new Bitmap(r.Width, r.Height);
                 using (Graphics g = Graphics.FromImage(bitmap))
                 {
                     g.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAlias;
@@ -103,7 +101,7 @@ namespace PDFwatermarkMethod
 
         public static SizeF MeasureText(string StrText, Font font, PointF origin, StringFormat stringFormat)
         {
-            System.Drawing.Bitmap bmp = null;
+            Bitmap bmp = null;
             SizeF result = new SizeF(0, 0);
             try
             {
