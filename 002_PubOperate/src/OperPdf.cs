@@ -31,11 +31,11 @@ namespace PubOperate
         /// the PDF, a further page when one is full; a missing PDF is created. fontSize and
         /// lineSpacing (points from one line to the next) 0 mean 12.
         /// </summary>
-        public int NewPageAddTxt1(string pdfFile, string txtFile, int fontSize, int lineSpacing)
+        public int NewPageAddTxt(string pdfFile, string txtFile, int fontSize, int lineSpacing)
         {
             if (!File.Exists(txtFile))
             {
-                System.Console.WriteLine("未发现文件：" + txtFile);
+                Console.WriteLine("未发现文件：" + txtFile);
                 return -1;
             }
             try
@@ -71,7 +71,7 @@ namespace PubOperate
                         }
                         Stamp(doc.Pages.Add(), bmp, 0, 0, PageWidth, PageHeight);
                     }
-                    prosses.WriteProgress(i + 1, pageCount);
+                    Progress.WriteProgress(i + 1, pageCount);
                 }
                 doc.Save(pdfFile);
                 return 0;
@@ -136,7 +136,7 @@ namespace PubOperate
                             break;
                         }
                     }
-                    prosses.WriteProgress(index, pageCount);
+                    Progress.WriteProgress(index, pageCount);
                 }
                 if (found == 0)
                 {
@@ -167,7 +167,7 @@ namespace PubOperate
                     doc.Encrypt(newPassword, newPassword, Permissions.PrintDocument | Permissions.ModifyContent | Permissions.ExtractContent, CryptoAlgorithm.AESx128);
                 }
                 doc.Save(outputFile);
-                prosses.WriteProgress(1, 1);
+                Progress.WriteProgress(1, 1);
                 return 0;
             }
             catch (Exception ex)
@@ -191,7 +191,7 @@ namespace PubOperate
             {
                 Document doc = new Document(sourceFile);
                 int nRet = PdfWatermark2.WaterMark(doc, 1, text, outputFile, Path.GetTempPath());
-                prosses.WriteProgress(1, 1);
+                Progress.WriteProgress(1, 1);
                 return nRet;
             }
             catch (Exception ex)

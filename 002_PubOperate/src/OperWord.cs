@@ -135,7 +135,7 @@ namespace PubOperate
             // failures, which return 0 silently.
             if (! File.Exists(sTxtFile))
             {
-                System.Console.WriteLine("未发现文件：" + sTxtFile);
+                Console.WriteLine("未发现文件：" + sTxtFile);
                 return 0;
             }
 
@@ -160,7 +160,7 @@ namespace PubOperate
 
 
                 //构建追加打开文本，逐行追加
-                StreamReader sr = new StreamReader(sTxtFile, System.Text.Encoding.Default);
+                StreamReader sr = new StreamReader(sTxtFile, Encoding.Default);
                 string line = "";
                 while ((line = sr.ReadLine()) != null)  //while开始
                 {
@@ -224,12 +224,12 @@ namespace PubOperate
         /// 追加文本的水印
         /// </summary>
         /// <param name="sWordFile">Word文件</param>
-        /// <param name="sWarter">追加的水印文本</param>
+        /// <param name="sWater">追加的水印文本</param>
         /// <returns></returns>
-        public int AddWater(string sWordFile,string sWarter)
+        public int AddWater(string sWordFile,string sWater)
         {
             // An empty or null watermark counts as success and leaves the file untouched.
-            if (string.IsNullOrEmpty(sWarter))
+            if (string.IsNullOrEmpty(sWater))
             {
                 return 1;
             }
@@ -238,29 +238,29 @@ namespace PubOperate
             {
                 // No existence check here, so a missing file ends in the catch and returns 0.
                 Document doc = new Document(sWordFile);
-                Shape pictureWatermark = new Shape(doc, ShapeType.TextPlainText);
+                Shape textWatermark = new Shape(doc, ShapeType.TextPlainText);
 
                 //设置水印信息
                 var pageInfo = doc.GetPageInfo(0);
-                pictureWatermark.TextPath.Text = sWarter;
-                pictureWatermark.TextPath.FontFamily = "Arial";
-                pictureWatermark.Width = pageInfo.SizeInPoints.Width;
+                textWatermark.TextPath.Text = sWater;
+                textWatermark.TextPath.FontFamily = "Arial";
+                textWatermark.Width = pageInfo.SizeInPoints.Width;
                 // Height is half the width, e.g. a 595 pt wide page gives a 595 x 297.5 pt shape.
-                pictureWatermark.Height = pageInfo.SizeInPoints.Width / 2;
-                pictureWatermark.Rotation = -40;
-                pictureWatermark.Fill.Color = Color.Gray;
-                pictureWatermark.StrokeColor = Color.Black;
-                pictureWatermark.RelativeHorizontalPosition = RelativeHorizontalPosition.Page;
-                pictureWatermark.RelativeVerticalPosition = RelativeVerticalPosition.Page;
+                textWatermark.Height = pageInfo.SizeInPoints.Width / 2;
+                textWatermark.Rotation = -40;
+                textWatermark.Fill.Color = Color.Gray;
+                textWatermark.StrokeColor = Color.Black;
+                textWatermark.RelativeHorizontalPosition = RelativeHorizontalPosition.Page;
+                textWatermark.RelativeVerticalPosition = RelativeVerticalPosition.Page;
                 // No wrapping keeps body text from flowing around the shape, and centering on the
                 // page places it in the middle of each page whatever the header margins.
-                pictureWatermark.WrapType = WrapType.None;
-                pictureWatermark.VerticalAlignment = VerticalAlignment.Center;
-                pictureWatermark.HorizontalAlignment = HorizontalAlignment.Center;
+                textWatermark.WrapType = WrapType.None;
+                textWatermark.VerticalAlignment = VerticalAlignment.Center;
+                textWatermark.HorizontalAlignment = HorizontalAlignment.Center;
 
                 //加入水印信息
                 Paragraph watermarkPara = new Paragraph(doc);
-                watermarkPara.AppendChild(pictureWatermark);
+                watermarkPara.AppendChild(textWatermark);
                 // All three header kinds are filled so the watermark also appears on first and
                 // even pages when a section uses different headers for them.
                 foreach (Section sect in doc.Sections)

@@ -2,7 +2,6 @@ using Aspose.Pdf;
 using Aspose.Words;
 using System;
 using System.Diagnostics;
-using System.Drawing.Imaging;
 using System.IO;
 
 namespace PubOperate
@@ -43,13 +42,13 @@ namespace PubOperate
             {
                 // The progress file is named after the process id so that parallel runs in the
                 // temp folder do not overwrite each other's progress.
-                prosses.iniFile = Path.Combine(Path.GetTempPath(), string.Format("temp{0}", Process.GetCurrentProcess().Id));
+                Progress.iniFile = Path.Combine(Path.GetTempPath(), string.Format("temp{0}", Process.GetCurrentProcess().Id));
                 // Operation names are case-insensitive. The first two need a leading dash and the
                 // last two must not have one.
                 string operType = args[0].ToLower();
                 OperPdf oper = new OperPdf();
                 if (operType == "-newpageaddtxt")
-                    return oper.NewPageAddTxt1(args[1], args[2], args.Length > 3 ? Int32.Parse(args[3]) : 0, args.Length > 4 ? Int32.Parse(args[4]) : 0);
+                    return oper.NewPageAddTxt(args[1], args[2], args.Length > 3 ? Int32.Parse(args[3]) : 0, args.Length > 4 ? Int32.Parse(args[4]) : 0);
                 // Replacetxt needs at least five arguments; with fewer it falls through to return
                 // 0. A non-numeric optional number argument makes Int32.Parse throw here.
                 if (args.Length > 4 && operType == "-replacetxt")

@@ -38,11 +38,11 @@ namespace PubOperate
                         string runFilePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "pdfToLongPicture.exe");
                         if (watermarker == "1")
                         {
-                            string runFilePath1 = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PDFwatermark.exe");
+                            string watermarkPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PDFwatermark.exe");
                             // The watermark tool writes its output over its input, so the
                             // long-picture step that follows reads the watermarked PDF.
-                            string[] args1 = { tempPdf, "", tempPdf, "", "2" };
-                            StartProcess(runFilePath1, args1);
+                            string[] watermarkArgs = { tempPdf, "", tempPdf, "", "2" };
+                            StartProcess(watermarkPath, watermarkArgs);
                         }
                         string[] args = { tempPdf, "", savePath, "", outFormat, quality };
                         StartProcess(runFilePath, args);
@@ -61,9 +61,9 @@ namespace PubOperate
                         string runFilePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "pdfToLongPicture.exe");
                         if (watermarker == "1")
                         {
-                            string runFilePath1 = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PDFwatermark.exe");
-                            string[] args1 = { tempPdf, "", tempPdf, "", "2" };
-                            StartProcess(runFilePath1, args1);
+                            string watermarkPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PDFwatermark.exe");
+                            string[] watermarkArgs = { tempPdf, "", tempPdf, "", "2" };
+                            StartProcess(watermarkPath, watermarkArgs);
                         }
                         string[] args = { tempPdf, "", savePath, "", outFormat, quality };
                         StartProcess(runFilePath, args);
@@ -76,7 +76,7 @@ namespace PubOperate
                         string tempPdf = Path.Combine(tempDir, Guid.NewGuid() + ".pdf");
                         string saveIni = Path.Combine(tempDir, "nouseIni");
                         //按照页码选取
-                        List<int> num = new List<int>();
+                        List<int> pages = new List<int>();
                         // An empty pageRange takes every page.
                         if (string.IsNullOrEmpty(pageRange))
                         {
@@ -84,18 +84,18 @@ namespace PubOperate
                         }
                         if (!string.IsNullOrEmpty(pageRange))
                         {
-                            num = Fpagenum.GetPage(pageRange, apf.pdfFile.Pages.Count);
+                            pages = Fpagenum.GetPage(pageRange, apf.pdfFile.Pages.Count);
                         }
                         Aspose.Pdf.Document newDoc = new Aspose.Pdf.Document();
-                        for (int k = 0; k < num.Count; k++)
+                        for (int k = 0; k < pages.Count; k++)
                         {
                             try
                             {
                                 // Any page lookup that throws is skipped by the empty catch, so a
                                 // bad number in the range drops only that page.
-                                Aspose.Pdf.Page pag = apf.pdfFile.Pages[num[k]];
-                                if (pag == null) continue;
-                                newDoc.Pages.Add(pag);
+                                Aspose.Pdf.Page page = apf.pdfFile.Pages[pages[k]];
+                                if (page == null) continue;
+                                newDoc.Pages.Add(page);
                             }
                             catch { }
                         }
@@ -108,9 +108,9 @@ namespace PubOperate
                         string runFilePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "pdfToLongPicture.exe");
                         if (watermarker == "1")
                         {
-                            string runFilePath1 = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PDFwatermark.exe");
-                            string[] args1 = { tempPdf, "", tempPdf, "", "2" };
-                            StartProcess(runFilePath1, args1);
+                            string watermarkPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PDFwatermark.exe");
+                            string[] watermarkArgs = { tempPdf, "", tempPdf, "", "2" };
+                            StartProcess(watermarkPath, watermarkArgs);
                         }
                         string[] args = { tempPdf, "", savePath, "", outFormat, quality };
                         StartProcess(runFilePath, args);
@@ -134,13 +134,13 @@ namespace PubOperate
         {
             // Each argument is quoted even when empty, so the helper tools still see empty strings
             // at their fixed positions, for example the blank second and fourth slots.
-            string argsF = "";
-            foreach (var temp in args)
+            string argLine = "";
+            foreach (var arg in args)
             {
-                argsF += QuoteArg(temp) + " ";
+                argLine += QuoteArg(arg) + " ";
             }
-            argsF = argsF.Trim();
-            RunProcess(runFilePath, argsF);
+            argLine = argLine.Trim();
+            RunProcess(runFilePath, argLine);
         }
         private static string QuoteArg(string value)
         {
@@ -189,7 +189,7 @@ namespace PubOperate
             // so the call stays synchronous.
             Thread t = new Thread(new ThreadStart(() =>
             {
-                using (Process p = System.Diagnostics.Process.Start(new ProcessStartInfo("cmd.exe", "/S /C " + command) { CreateNoWindow = true, UseShellExecute = true, WindowStyle = ProcessWindowStyle.Hidden }))
+                using (Process p = Process.Start(new ProcessStartInfo("cmd.exe", "/S /C " + command) { CreateNoWindow = true, UseShellExecute = true, WindowStyle = ProcessWindowStyle.Hidden }))
                 {
                     p.WaitForExit();
                 }
@@ -209,15 +209,15 @@ namespace PubOperate
         {
             List<string> result = new List<string>();
             // Only CRLF line endings are split; a file with LF endings reads as one line.
-            string[] fileIn = File.ReadAllText(iniPath).Split(new string[] { "\r\n" }, StringSplitOptions.None);
-            foreach (string i in fileIn)
+            string[] lines = File.ReadAllText(iniPath).Split(new string[] { "\r\n" }, StringSplitOptions.None);
+            foreach (string line in lines)
             {
-                string[] j = i.Split('=');
+                string[] pair = line.Split('=');
                 // The line is split on every '=', so any value containing '=' keeps only the text
                 // before its second '='.
-                if (j[0].IndexOf("file_") > -1)
+                if (pair[0].IndexOf("file_") > -1)
                 {
-                    result.Add(j[1]);
+                    result.Add(pair[1]);
                 }
             }
             return result;
@@ -226,8 +226,7 @@ namespace PubOperate
         {
             string magickPath = getMagickPath();
             //遍历
-            DirectoryInfo Path = new DirectoryInfo(folder);
-            string[] strNames = Directory.GetFiles(folder);
+            DirectoryInfo folderInfo = new DirectoryInfo(folder);
             long len = 0;
             // Each GIF batch is kept under 10 MB of source file size. A single file of that size
             // or larger still closes the current batch and starts a new one on its own; as the
@@ -235,19 +234,19 @@ namespace PubOperate
             int maxCount = 1024 * 1024 * 10;
             int pageNum = 0;
             string convertAll = "";
-            foreach (var i in Path.GetFiles())
+            foreach (var file in folderInfo.GetFiles())
             {
-                if (len + i.Length < maxCount || convertAll.Length == 0)
+                if (len + file.Length < maxCount || convertAll.Length == 0)
                 {
-                    convertAll += " " + QuoteArg(i.FullName);
-                    len += i.Length;
+                    convertAll += " " + QuoteArg(file.FullName);
+                    len += file.Length;
                 }
                 else
                 {
                     convertAll = convertAll.Substring(1);
                     RunProcess(magickPath, string.Format("convert -delay 20 {0} -loop 0 {1}", convertAll, QuoteArg(outPath + "_" + pageNum + ".gif")));
-                    convertAll = " " + QuoteArg(i.FullName);
-                    len = i.Length;
+                    convertAll = " " + QuoteArg(file.FullName);
+                    len = file.Length;
                     pageNum++;
                 }
             }
@@ -299,9 +298,9 @@ namespace PubOperate
                              + @"\" + Path.GetFileNameWithoutExtension(outPath)
                              + "_" + pageNum + Path.GetExtension(outPath);
                     result += "," + newFile;
-                    string tempJpg = Path.Combine(tempDir, pubMethod.GetTimeStamp() + Path.GetExtension(outPath));
-                    runMergeImg(sPath, tempJpg);
-                    CopyResult(tempJpg, newFile);
+                    string tempImg = Path.Combine(tempDir, pubMethod.GetTimeStamp() + Path.GetExtension(outPath));
+                    runMergeImg(sPath, tempImg);
+                    CopyResult(tempImg, newFile);
                     pageNum++;
                     // hSum is reset to 0, and the current image's height is added back after the
                     // branch.
@@ -322,9 +321,9 @@ namespace PubOperate
                          + @"\" + Path.GetFileNameWithoutExtension(outPath)
                          + "_" + pageNum + Path.GetExtension(outPath);
                     result += "," + newFile;
-                    string tempJpg = Path.Combine(tempDir, pubMethod.GetTimeStamp() + Path.GetExtension(outPath));
-                    runMergeImg(sPath, tempJpg);
-                    CopyResult(tempJpg, newFile);
+                    string tempImg = Path.Combine(tempDir, pubMethod.GetTimeStamp() + Path.GetExtension(outPath));
+                    runMergeImg(sPath, tempImg);
+                    CopyResult(tempImg, newFile);
                 }
                 hSum += img.Height;
                 if (img != null) img.Dispose();

@@ -27,7 +27,7 @@ namespace PubOperate
                 GC.SuppressFinalize(objClass);
             // The kernel32 call is made only on NT platforms.
             if (Environment.OSVersion.Platform == PlatformID.Win32NT)
-                SetProcessWorkingSetSize(System.Diagnostics.Process.GetCurrentProcess().Handle, new IntPtr(-1), new IntPtr(-1));
+                SetProcessWorkingSetSize(Process.GetCurrentProcess().Handle, new IntPtr(-1), new IntPtr(-1));
         }
         /// <summary> 删除指定文件夹 </summary>
         /// <param name="folderName">文件夹</param>
@@ -61,14 +61,13 @@ namespace PubOperate
             Dictionary<string, string> fontNameList = new Dictionary<string, string>();
             // The registry values hold font file names relative to the Windows Fonts folder. The
             // key is opened read-only.
-            RegistryKey _RegistryKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Fonts", false);
-            string[] valueNames = _RegistryKey.GetValueNames();
+            RegistryKey fontsKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Fonts", false);
+            string[] valueNames = fontsKey.GetValueNames();
             // The Fonts folder is the sibling of the system folder, taken from its parent.
-            string fontDir = Path.Combine(Directory.GetParent(System.Environment.GetFolderPath(Environment.SpecialFolder.System)).FullName, "Fonts");
-            string tmp = "";
-            foreach (string _val in valueNames)
+            string fontDir = Path.Combine(Directory.GetParent(Environment.GetFolderPath(Environment.SpecialFolder.System)).FullName, "Fonts");
+            foreach (string valueName in valueNames)
             {
-                string fontFileName = _RegistryKey.GetValue(_val).ToString();
+                string fontFileName = fontsKey.GetValue(valueName).ToString();
                 string fontFile = Path.Combine(fontDir, fontFileName);
                 // Only .ttf files that exist are loaded; other font formats are skipped.
                 if (Path.GetExtension(fontFile).Equals(".ttf", StringComparison.InvariantCultureIgnoreCase) && File.Exists(fontFile))
@@ -82,14 +81,14 @@ namespace PubOperate
                         // Keys are lower-cased. The first file found for a family wins, and later
                         // files of the same family are ignored.
                         string key = privateFonts.Families[0].Name.ToLower();
-                        if (!fontNameList.TryGetValue(key, out tmp))
+                        if (!fontNameList.ContainsKey(key))
                             fontNameList[key] = fontFile;  
                     }
                     catch { }
                     finally { privateFonts.Dispose(); }
                 }
             }
-            _RegistryKey.Close();
+            fontsKey.Close();
             return fontNameList;
         }
     }

@@ -45,9 +45,9 @@ namespace Toolkit.Tests
             OperPdf oper = new OperPdf();
 
             // 12 pt lines between 72 pt margins: 58 lines a page.
-            Assert.Equal(0, oper.NewPageAddTxt1(pdf, text, 0, 0));
-            Assert.Equal(0, oper.NewPageAddTxt1(created, Lines(Path.Combine(dir, "short.txt"), 2), 20, 30));
-            Assert.Equal(-1, oper.NewPageAddTxt1(pdf, Path.Combine(dir, "none.txt"), 0, 0));
+            Assert.Equal(0, oper.NewPageAddTxt(pdf, text, 0, 0));
+            Assert.Equal(0, oper.NewPageAddTxt(created, Lines(Path.Combine(dir, "short.txt"), 2), 20, 30));
+            Assert.Equal(-1, oper.NewPageAddTxt(pdf, Path.Combine(dir, "none.txt"), 0, 0));
 
             Assert.Equal(3, Rotations(pdf).Length);
             Assert.Single(Rotations(created));

@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 namespace PubOperate
 {
     /// <summary> 输出处理进度数据 </summary>
-    class prosses
+    class Progress
     {
         [DllImport("kernel32", EntryPoint = "WritePrivateProfileString")]//返回0表示失败，非0为成功。
         //Windows API
@@ -20,7 +20,7 @@ namespace PubOperate
             // Integer division truncates the percentage; for example, 2 of 3 gives 66. A Total of
             // 0 throws DivideByZeroException.
             int pos = val * 100 / Total;
-            prosses.Write("progress", "progress", pos.ToString());
+            Progress.Write("progress", "progress", pos.ToString());
         }
         /// <summary> 写入Write处理进度信息 </summary>
         /// <param name="section">字段值</param>
