@@ -39,11 +39,11 @@ namespace PDFGetPage
                 string strFileOutPath = args.Length >= 3 ? args[2] : @"C:\Users\user\Desktop\转换\PDF页面提取_20230330_735306.xlsx";
                 string strPageRange = args.Length >= 4 ? args[3] : @"1-3";  // rotate read list page_info
                 string outputFormat = args.Length >= 5 ? args[4] : "xlsx";
-                string strFileRorateInfo = args.Length >= 6 ? args[5] : "";
+                string strFileRotateInfo = args.Length >= 6 ? args[5] : "";
                 string tempFolder = args.Length >= 7 ? args[6] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TEMP");
                 string isOneFile = args.Length >= 8 ? args[7] : @"1";
                 string iniPath = args.Length >= 9 ? args[8] : "";
-                CPdfRotate(strFilePath, strFilePwd, strPageRange, strFileRorateInfo, strFileOutPath, outputFormat, tempFolder, isOneFile, iniPath);
+                CPdfRotate(strFilePath, strFilePwd, strPageRange, strFileRotateInfo, strFileOutPath, outputFormat, tempFolder, isOneFile, iniPath);
                 return intResult;
             }
             catch (Exception e)
@@ -54,7 +54,7 @@ namespace PDFGetPage
             }
         }
 
-        private static int CPdfRotate(string strFilePath, string strFilePwd, string strPageRange, string strFileRorateInfo, string strFileOutPath, string outputFormat, string tempFolder, string isOneFile, string iniPath, int progStart = 0, int progEnd = 100)
+        private static int CPdfRotate(string strFilePath, string strFilePwd, string strPageRange, string strFileRotateInfo, string strFileOutPath, string outputFormat, string tempFolder, string isOneFile, string iniPath, int progStart = 0, int progEnd = 100)
         {
             Aspose.Pdf.Document pdfFile = null;
             int nCount = 0;
@@ -78,16 +78,16 @@ namespace PDFGetPage
                 // Each rotation setting is "pages:degrees" and settings are separated by ';', so
                 // "1:3;5-13:0" rotates page 1 by code 3 and pages 5 to 13 by code 0. Empty
                 // entries, such as one after a trailing ';', are skipped.
-                foreach (string strFile_setting in strFileRorateInfo.Split(new char[] { ';' }))
+                foreach (string strRotateSetting in strFileRotateInfo.Split(new char[] { ';' }))
                 {
-                    if (!string.IsNullOrEmpty(strFile_setting))
+                    if (!string.IsNullOrEmpty(strRotateSetting))
                     {
-                        string strFilename = string.Empty;
-                        int nRoteteDegree = 0;
-                        AnalyzeRotateInfoSplitStr(strFile_setting, ':', out strFilename, out nRoteteDegree);
+                        string strPageSet = string.Empty;
+                        int nRotateDegree = 0;
+                        AnalyzeRotateInfoSplitStr(strRotateSetting, ':', out strPageSet, out nRotateDegree);
                         // An empty or unparsable page part makes GetPage return null, and the
                         // setting then applies to every page.
-                        var pageList = GetPage(strFilename, nCount);
+                        var pageList = GetPage(strPageSet, nCount);
                         if (pageList == null || pageList.Count < 1)
                         {
                             pageList = new List<int>();  // パラメータが指定されていない場合は入力チェックが不要なため、全ページ指定と見なす
@@ -108,7 +108,7 @@ namespace PDFGetPage
                                 // The degree code is cast straight to EnumImgRotate. A code
                                 // matching none of ROTATE_90, ROTATE_180 or ROTATE_270 leaves
                                 // tarRotate at the current value, so the page keeps its rotation.
-                                EnumImgRotate enumImgRotate = (EnumImgRotate)(nRoteteDegree);
+                                EnumImgRotate enumImgRotate = (EnumImgRotate)nRotateDegree;
                                 // The requested turn is added to the page's existing rotation and
                                 // wraps at 360. For example, a page already at on90 turned by
                                 // ROTATE_270 ends at None, and one at on270 turned by ROTATE_180
@@ -268,19 +268,19 @@ namespace PDFGetPage
                             // rather than in the caller's INI. Only the stitched result goes into
                             // the caller's file.
                             PDFCIMG(splitDoc, Path.Combine(newPathFolder, "1." + outputFormat), "", outputFormat, "0", "0", newPath);
-                            var strIniPath = getIniFilePaths(newPath);
+                            var imgPaths = getIniFilePaths(newPath);
                             if (File.Exists(newPath))
                             {
                                 File.Delete(newPath);
                             }
                             // The stitched result comes back as comma-separated paths, and each
                             // one is recorded as file_0, file_1 and so on.
-                            string addr_str = ToLongPic.toLongPicByPaths(strIniPath, strFileOutPath);
-                            int inum = 0;
-                            foreach (var img_item in addr_str.Split(','))
+                            string longPicPaths = ToLongPic.toLongPicByPaths(imgPaths, strFileOutPath);
+                            int fileIndex = 0;
+                            foreach (var longPicPath in longPicPaths.Split(','))
                             {
-                                iniWrite(iniPath, "outputfiles", "file_" + inum, img_item, "");
-                                inum++;
+                                iniWrite(iniPath, "outputfiles", "file_" + fileIndex, longPicPath, "");
+                                fileIndex++;
                             }
 
                             if (Directory.Exists(newPathFolder))
@@ -468,12 +468,10 @@ namespace PDFGetPage
                             if (auxiliaryKeyValueAndCommentItem.Contains(";"))
                             {
                                 string[] arrKeyValueComment = auxiliaryKeyValueAndCommentItem.Split(';');
-                                string comment2 = arrKeyValueComment.Length > 1 ? arrKeyValueComment[1].Trim() : "";
                                 keyAndValue = arrKeyValueComment[0];
                             }
                             string[] arrKeyValue = keyAndValue.Split('=');
                             string key2 = arrKeyValue[0];
-                            string value2 = arrKeyValue.Length > 1 ? arrKeyValue[1] : null;
                             if (key.ToLower().Trim() == key2.ToLower().Trim())
                             {
                                 isKeyExist = true;
@@ -516,12 +514,10 @@ namespace PDFGetPage
                             if (auxiliaryKeyValueAndCommentItem.Contains(";"))
                             {
                                 string[] arrKeyValueComment = auxiliaryKeyValueAndCommentItem.Split(';');
-                                string comment2 = arrKeyValueComment.Length > 1 ? arrKeyValueComment[1].Trim() : "";
                                 keyAndValue = arrKeyValueComment[0];
                             }
                             string[] arrKeyValue = keyAndValue.Split('=');
                             string key2 = arrKeyValue[0];
-                            string value2 = arrKeyValue.Length > 1 ? arrKeyValue[1] : null;
                             if (key.ToLower().Trim() == key2.ToLower().Trim())
                             {
                                 isKeyExist = true;
@@ -579,8 +575,8 @@ namespace PDFGetPage
             Aspose.Pdf.ExcelSaveOptions excelOption = new Aspose.Pdf.ExcelSaveOptions();
             excelOption.UniformWorksheets = false;
             excelOption.MinimizeTheNumberOfWorksheets = false;
-            int devide = 50;//每次导出50页
-            int PageTime = (int)Math.Ceiling(pdfdoc.Pages.Count / (double)devide);//50页为一次循环
+            int pagesPerBatch = 50;//每次导出50页
+            int PageTime = (int)Math.Ceiling(pdfdoc.Pages.Count / (double)pagesPerBatch);//50页为一次循环
             // An empty document still runs one batch. Reading its page 1 fails and produces a
             // single empty sheet.
             if (PageTime == 0)
@@ -589,29 +585,27 @@ namespace PDFGetPage
             }
             int startpagecount;//从第几条页码开始
             int endpagecount;//从第几条页码结束
-            string _GUID = String.Format("temp{0:N}_", Guid.NewGuid());
+            string batchPrefix = String.Format("temp{0:N}_", Guid.NewGuid());
             string tempPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TEMP");
-            string _folder = Path.Combine(tempPath, System.Guid.NewGuid().ToString());
-            string strFileName = Guid.NewGuid().ToString() + "." + format;
-            string outPathPdf = Path.Combine(_folder, strFileName);
+            string batchFolder = Path.Combine(tempPath, Guid.NewGuid().ToString());
 
             if (Directory.Exists(tempPath) == false)
             {
                 Directory.CreateDirectory(tempPath);
             }
 
-            if (Directory.Exists(_folder) == false)
+            if (Directory.Exists(batchFolder) == false)
             {
-                Directory.CreateDirectory(_folder);
+                Directory.CreateDirectory(batchFolder);
             }
             for (int i = 1; i <= PageTime; i++)
             {//以50页为单位切分pdf，每50页与之前导出为excel的方式相同
                 Workbook workBook = new Workbook();
                 workBook.Worksheets.Clear();
                 // The file carries an .xls name, but the content is saved in Xlsx format below.
-                FileStream tempfile = new FileStream(Path.Combine(_folder, string.Format("{0}{1}.xls", _GUID, i)), FileMode.OpenOrCreate, FileAccess.ReadWrite);
-                startpagecount = (i - 1) * devide;
-                endpagecount = i * devide > pdfdoc.Pages.Count ? pdfdoc.Pages.Count : i * devide;
+                FileStream tempfile = new FileStream(Path.Combine(batchFolder, string.Format("{0}{1}.xls", batchPrefix, i)), FileMode.OpenOrCreate, FileAccess.ReadWrite);
+                startpagecount = (i - 1) * pagesPerBatch;
+                endpagecount = i * pagesPerBatch > pdfdoc.Pages.Count ? pdfdoc.Pages.Count : i * pagesPerBatch;
                 if (endpagecount == 0)
                 {
                     endpagecount = 1;
@@ -632,7 +626,7 @@ namespace PDFGetPage
                         workBook.Worksheets.Add(j.ToString());
                         // The new sheet's index is its position within this batch. For example, j
                         // = 53 in batch 2 gives index 3.
-                        workBook.Worksheets[j - (i - 1) * devide].Copy(nBook.Worksheets[0]);
+                        workBook.Worksheets[j - (i - 1) * pagesPerBatch].Copy(nBook.Worksheets[0]);
                         nBook.Dispose();
                         page.FreeMemory();
                         page.Dispose();
@@ -663,7 +657,7 @@ namespace PDFGetPage
             Worksheet oldWs = null;
             for (int i = 1; i <= PageTime; i++)
             {
-                string tempExcel = Path.Combine(_folder, string.Format("{0}{1}.xls", _GUID, i));
+                string tempExcel = Path.Combine(batchFolder, string.Format("{0}{1}.xls", batchPrefix, i));
                 FileStream fs = new FileStream(tempExcel, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                 //此workbook用于读取流
                 Workbook tempB = new Workbook(fs);
@@ -788,20 +782,19 @@ namespace PDFGetPage
         private static void AddImgToExcel(Aspose.Cells.Workbook excelFile, Stream ImgStream, int nImgWidth, int nImgHeight, ref int nMaxColWidth)
         {
             double nWidth = 600;
-            double nHigth = 300;
+            double nHeight = 300;
             double nPictureProportion = 100;
             double nNewImgWidth = nPictureProportion;
             double nNewImgHeight = nPictureProportion;
-            nNewImgHeight = nNewImgWidth = nPictureProportion;
-            if (nImgWidth > nWidth || nImgHeight > nHigth)
+            if (nImgWidth > nWidth || nImgHeight > nHeight)
             {
-                if ((((double)nImgWidth / nImgHeight) > (nWidth / nHigth)))
+                if ((((double)nImgWidth / nImgHeight) > (nWidth / nHeight)))
                 {
-                    nNewImgHeight = nNewImgWidth = (nWidth / (double)nImgWidth) * nPictureProportion;
+                    nNewImgHeight = nNewImgWidth = (nWidth / nImgWidth) * nPictureProportion;
                 }
                 else
                 {
-                    nNewImgHeight = nNewImgWidth = (nHigth / (double)nImgHeight) * nPictureProportion;
+                    nNewImgHeight = nNewImgWidth = (nHeight / nImgHeight) * nPictureProportion;
                 }
             }
             // The picture goes below the used rows. The index steps back one when the sheet has a
@@ -886,24 +879,24 @@ namespace PDFGetPage
         /// Splits "range:code", for example "5-13:0", into "5-13" and 0. Fields after the second
         /// one are ignored, and an unparsable or missing code stays 0.
         /// </summary>
-        private static void AnalyzeRotateInfoSplitStr(string strFilelist, char cSeparator, out string strFilename, out int nRoteteDegree)
+        private static void AnalyzeRotateInfoSplitStr(string strSetting, char cSeparator, out string strPageSet, out int nRotateDegree)
         {
-            strFilename = string.Empty;
-            nRoteteDegree = 0;
-            if (string.IsNullOrEmpty(strFilelist))
+            strPageSet = string.Empty;
+            nRotateDegree = 0;
+            if (string.IsNullOrEmpty(strSetting))
             {
                 return;
             }
-            string[] filelineInfo = strFilelist.Split(new char[] { cSeparator });
-            for (int i = 0; i < filelineInfo.Length; i++)
+            string[] settingParts = strSetting.Split(new char[] { cSeparator });
+            for (int i = 0; i < settingParts.Length; i++)
             {
                 switch (i)
                 {
                     case 0:  // 페이지 범위
-                        strFilename = filelineInfo[i];
+                        strPageSet = settingParts[i];
                         break;
                     case 1:  // 회전 각도
-                        int.TryParse(filelineInfo[i], out nRoteteDegree);
+                        int.TryParse(settingParts[i], out nRotateDegree);
                         break;
                 }
             }
@@ -980,7 +973,7 @@ namespace PDFGetPage
                 Directory.CreateDirectory(tempFolder);
             }
             //  所有操作都在文件夹内
-            string _GUID = Path.Combine(tempFolder, String.Format("temp{0:N}_", Guid.NewGuid()));//文件名GUID
+            string tempPrefix = Path.Combine(tempFolder, String.Format("temp{0:N}_", Guid.NewGuid()));//文件名GUID
             int totalPage = 0;
             for (int i = 1; i <= pageTime; i++)
             {//以50页为单位切分pdf，每50页与之前导出为xml的方式相同
@@ -1005,7 +998,7 @@ namespace PDFGetPage
                     catch { }
                 }
 
-                pdfdocT.Save(String.Format("{0}pdf_{1}.pdf", _GUID, i));
+                pdfdocT.Save(String.Format("{0}pdf_{1}.pdf", tempPrefix, i));
                 pdfdocT.FreeMemory();
                 pdfdocT.Dispose();
 
@@ -1018,10 +1011,10 @@ namespace PDFGetPage
                 {
                     n.Remove();
                 }
-                Aspose.Pdf.Document pdfdocT = new Aspose.Pdf.Document(String.Format("{0}pdf_{1}.pdf", _GUID, i));
+                Aspose.Pdf.Document pdfdocT = new Aspose.Pdf.Document(String.Format("{0}pdf_{1}.pdf", tempPrefix, i));
                 int totalPageTime = pdfdocT.Pages.Count;
 
-                FileStream tempfile = new FileStream(String.Format("{0}{1}.docx", _GUID, i), FileMode.OpenOrCreate, FileAccess.ReadWrite);
+                FileStream tempfile = new FileStream(String.Format("{0}{1}.docx", tempPrefix, i), FileMode.OpenOrCreate, FileAccess.ReadWrite);
                 totalPage = totalPage + totalPageTime;
 
                 Aspose.Pdf.Document pdfdoc = new Aspose.Pdf.Document();
@@ -1071,8 +1064,8 @@ namespace PDFGetPage
             }
             for (int i = 1; i <= pageTime; i++)
             {
-                string tempWord = String.Format("{0}{1}.docx", _GUID, i);
-                string tempPdf = String.Format("{0}pdf_{1}.pdf", _GUID, i);
+                string tempWord = String.Format("{0}{1}.docx", tempPrefix, i);
+                string tempPdf = String.Format("{0}pdf_{1}.pdf", tempPrefix, i);
                 FileStream TempWordStream = new FileStream(tempWord, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                 Aspose.Words.Document doctemp = new Aspose.Words.Document(TempWordStream);
                 newDoc.AppendDocument(doctemp, ImportFormatMode.KeepSourceFormatting);
@@ -1153,49 +1146,41 @@ namespace PDFGetPage
                 int temppageNum = pageList[i];//原pdf页号
                                               //saveName=（原名+页号）
                 string saveName = string.Format("{0}_{1}", fileOutPath, temppageNum);
-                string tempName = saveName;
                 string outPath = "";
                 switch (fileExt)
                 {
                     case "bmp":
                         outPath = saveName + ".bmp";
-                        tempName = tempName + ".bmp";
                         bmpDevice.Process(pdfFile.Pages[temppageNum], outPath);
                         iniWrite(iniPath, "outputfiles", "file_" + i.ToString(), outPath, "");
                         break;
                     case "emf":
                         outPath = saveName + ".emf";
-                        tempName = tempName + ".emf";
                         emfDevice.Process(pdfFile.Pages[temppageNum], outPath);
                         iniWrite(iniPath, "outputfiles", "file_" + i.ToString(), outPath, "");
                         break;
                     case "gif":
                         outPath = saveName + ".gif";
-                        tempName = tempName + ".gif";
                         gifDevice.Process(pdfFile.Pages[temppageNum], outPath);
                         iniWrite(iniPath, "outputfiles", "file_" + i.ToString(), outPath, "");
                         break;
                     case "jpg":
                         outPath = saveName + ".jpg";
-                        tempName = tempName + ".jpg";
                         jpegDevice.Process(pdfFile.Pages[temppageNum], outPath);
                         iniWrite(iniPath, "outputfiles", "file_" + i.ToString(), outPath, "");
                         break;
                     case "png":
                         outPath = saveName + ".png";
-                        tempName = tempName + ".png";
                         pngDevice.Process(pdfFile.Pages[temppageNum], outPath);
                         iniWrite(iniPath, "outputfiles", "file_" + i.ToString(), outPath, "");
                         break;
                     case "tif":
                         outPath = saveName + ".tif";
-                        tempName = tempName + ".tif";
                         tiffDevice.Process(pdfFile, temppageNum, temppageNum, outPath);
                         iniWrite(iniPath, "outputfiles", "file_" + i.ToString(), outPath, "");
                         break;
                     case "wmf":
                         outPath = saveName + ".wmf";
-                        tempName = tempName + ".wmf";
                         // WMF output is made from a temporary BMP of the page, which is deleted
                         // afterwards.
                         bmpDevice.Process(pdfFile.Pages[temppageNum], saveName + ".bmp");

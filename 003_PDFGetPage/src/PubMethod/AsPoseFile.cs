@@ -1,6 +1,4 @@
-using PubMethod;
 using System;
-using System.Net.Mime;
 
 namespace PubMethod
 {
@@ -11,8 +9,8 @@ namespace PubMethod
         public AsPoseFile(string filesPath, string iniPath,string filepwd, out bool ifopen)
         {
             ifopen = false;
-            bool ifini = string.IsNullOrEmpty(iniPath);//未使用ini文件
-            if (!System.IO.File.Exists(filesPath) && !ifini)//未使用ini文件
+            bool noIniFile = string.IsNullOrEmpty(iniPath);//未使用ini文件
+            if (!System.IO.File.Exists(filesPath) && !noIniFile)//未使用ini文件
             {
                 return;
             }
@@ -50,19 +48,17 @@ namespace PubMethod
         /// <summary>
         ///  打开PDF文档。
         /// </summary>
-        /// <param name="filesPath"></param>
+        /// <param name="stream"></param>
         /// <param name="filePwd"></param>
         /// <returns></returns>
-        internal Aspose.Pdf.Document GetPDF(System.IO.Stream filesPath, string filePwd)
+        internal Aspose.Pdf.Document GetPDF(System.IO.Stream stream, string filePwd)
         {
-            Aspose.Pdf.Document pdfDoc = new Aspose.Pdf.Document(filesPath, (string.IsNullOrEmpty(filePwd) ? "" : filePwd));
-            return pdfDoc;
+            return new Aspose.Pdf.Document(stream, (string.IsNullOrEmpty(filePwd) ? "" : filePwd));
         }
 
-        internal Aspose.Words.Document GetWord(System.IO.Stream filesPath)
+        internal Aspose.Words.Document GetWord(System.IO.Stream stream)
         {
-            Aspose.Words.Document wordDoc = new Aspose.Words.Document(filesPath);
-            return wordDoc;
+            return new Aspose.Words.Document(stream);
         }
     }
 }

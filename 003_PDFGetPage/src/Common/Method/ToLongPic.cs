@@ -145,7 +145,6 @@ namespace Common.Method
         {
             string convertPath = getMagickPath();
             DirectoryInfo directoryInfo = new DirectoryInfo(folder);
-            string[] files = Directory.GetFiles(folder);
             long gifLimit = 0;
             int limitSize = (10 * 1024 * 1024);
             int index = 0;
@@ -180,7 +179,7 @@ namespace Common.Method
 
         public static string GetTimeStamp()
         {
-            return Convert.ToInt64((DateTime.UtcNow - new System.DateTime(1970, 1, 1, 0, 0, 0, 0)).TotalSeconds).ToString();
+            return Convert.ToInt64((DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, 0)).TotalSeconds).ToString();
         }
 
         public static string getTempDir()
@@ -193,7 +192,7 @@ namespace Common.Method
 
         public static string toLongPicByPaths(List<string> imgPaths, string outPath)
         {
-            int limitHeight = Convert.ToInt32(50000);//超过50000异常(1万*64千像素)
+            int limitHeight = 50000;//超过50000异常(1万*64千像素)
 
             int picsTotalHeight = 0;
             List<string> fileNames = new List<string>();
@@ -263,9 +262,8 @@ namespace Common.Method
 
         public static void runMergeImg(string filepathcmd, string outPath)
         {
-            string mergeCommond = getMagickPath();
-            RunProcess(mergeCommond, "-gravity center " + filepathcmd + " -append \"" + outPath + "\"");
-            return;
+            string magickPath = getMagickPath();
+            RunProcess(magickPath, "-gravity center " + filepathcmd + " -append \"" + outPath + "\"");
         }
 
         public static string getMagickPath()
