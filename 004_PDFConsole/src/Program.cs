@@ -1,5 +1,4 @@
 using System;
-using System.Drawing;
 using System.IO;
 
 using Aspose.Pdf;
@@ -28,15 +27,6 @@ namespace PDFConsole
                     savepath = args[3] != null ? args[3] : @"C:\Users\user\Desktop\ocpc接口使用说明（pc端）222.pdf";
                 }
                 doc = new Document(file, password);
-                Font font;
-                try
-                {
-                    font = new Font("宋体", 72, System.Drawing.FontStyle.Bold);
-                }
-                catch
-                {
-                    font = new Font("Arial", 72);
-                }
                 WatermarkArtifact watermarkArtifact = new WatermarkArtifact();
                 watermarkArtifact.Position = new Aspose.Pdf.Point(-80, -70);
                 // An empty image path skips watermarking, but the document is still saved to

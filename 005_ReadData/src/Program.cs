@@ -61,41 +61,41 @@ namespace ReadData
         {
             // args[1] must exist; there is no check on the argument count.
             string text = GetText(args[1]);
-            string s = "";
+            string comments = "";
             if (args[0] == "status")
             {
                 if (HasSection(text, "error"))
                 {
-                    Console.Write("0|" + ReadValue(text, "message", "error", ref s));
+                    Console.Write("0|" + ReadValue(text, "message", "error", ref comments));
                 }
                 else
                 {
-                    Console.Write("1|" + ReadValue(text, "progress", "progress", ref s));
+                    Console.Write("1|" + ReadValue(text, "progress", "progress", ref comments));
                 }
             }
             else if (args[0] == "outfile")
             {
                 // A missing filecount key gives "", not "0". In that case the code goes on to look
                 // up file_0.
-                if (ReadValue(text, "filecount", "outputfiles", ref s) == "0")
+                if (ReadValue(text, "filecount", "outputfiles", ref comments) == "0")
                 {
                     Console.Write("empty");
                 }
                 else
                 {
-                    Console.Write(ReadValue(text, "file_0", "outputfiles", ref s));
+                    Console.Write(ReadValue(text, "file_0", "outputfiles", ref comments));
                 }
             }
         }
 
         public static string ReadValue(string text, string key,string section,ref string comments)
         {
-            string ctext = "";
+            string sectionText = "";
             // With no section given, or empty text, the whole text is searched for the key. An
             // empty result and a missing key both give "".
             if (string.IsNullOrEmpty(section) || string.IsNullOrEmpty(text))
             {
-                ctext = text;
+                sectionText = text;
             }
             else
             {
@@ -106,7 +106,7 @@ namespace ReadData
                 {
                     return "";
                 }
-                Match cat = null, next = null;
+                Match header = null, next = null;
                 foreach (Match match in mc)
                 {
                     if (match.Groups["section"].Value.ToLower() == section.ToLower())
@@ -114,15 +114,15 @@ namespace ReadData
                         // If the section name appears more than once, a later header replaces the
                         // earlier one until some other header has been seen. After that the loop
                         // stops, so only one block is ever searched.
-                        cat = match;
+                        header = match;
                     }
-                    else if (cat != null)
+                    else if (header != null)
                     {
                         next = match;
                         break;
                     }
                 }
-                if (cat == null)
+                if (header == null)
                 {
                     return "";
                 }
@@ -130,12 +130,12 @@ namespace ReadData
                 // header, or the end of the text. Example: with "[a]x=1\r\n[b]" and section "a",
                 // the header has index 0 and length 3, and the next header starts at index 8. That
                 // gives Substring(3, 5), which is "x=1\r\n".
-                ctext = text.Substring(cat.Index + cat.Length, (next != null ? next.Index : text.Length) - cat.Index - cat.Length);
+                sectionText = text.Substring(header.Index + header.Length, (next != null ? next.Index : text.Length) - header.Index - header.Length);
             }
 
             // Only CRLF counts as a line break. With bare LF endings the whole block is one line,
             // and only its first key can match.
-            string[] lines = ctext.Split(new string[]{ "\r\n"},StringSplitOptions.None);
+            string[] lines = sectionText.Split(new string[]{ "\r\n"},StringSplitOptions.None);
             foreach (string line in lines)
             {
                 if (string.IsNullOrEmpty(line) || line == "\r\n" || line.Contains("["))
@@ -147,21 +147,21 @@ namespace ReadData
                 // The comment is written back through the ref parameter.
                 if (line.Contains(";"))
                 {
-                    string[] cmn = line.Split(';');
-                    if (cmn.Length > 1)
+                    string[] rowParts = line.Split(';');
+                    if (rowParts.Length > 1)
                     {
-                        comments = cmn[1].Trim();
+                        comments = rowParts[1].Trim();
                     }
-                    row = cmn[0];
+                    row = rowParts[0];
                 }
                 // Only the text between the first and second '=' becomes the value, so anything
                 // after a second '=' is dropped. The value is not trimmed, but the key is.
                 string[] pair = row.Split('=');
-                string skey = pair[0];
+                string rowKey = pair[0];
 
                 string value = "";
                 if (pair.Length > 1) value = pair[1];
-                if (key.ToLower().Trim() == skey.ToLower().Trim())
+                if (key.ToLower().Trim() == rowKey.ToLower().Trim())
                 {
                     return value;
                 }
