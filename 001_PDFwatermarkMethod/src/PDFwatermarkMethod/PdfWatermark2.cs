@@ -563,13 +563,13 @@ namespace PDFwatermarkMethod
                 {
                     graphicsBig.TextRenderingHint = TextRenderingHint.AntiAlias;
 
-                    Brush brush1 = new SolidBrush(fontcolor);
-                    Brush brush2 = new SolidBrush(backColor);
-                    graphicsBig.FillRectangle(brush2, new Rectangle(0, 0, totalWidthBig, totalHeightBig));
+                    Brush fontBrush = new SolidBrush(fontcolor);
+                    Brush backBrush = new SolidBrush(backColor);
+                    graphicsBig.FillRectangle(backBrush, new Rectangle(0, 0, totalWidthBig, totalHeightBig));
 
-                    graphicsBig.DrawString(strText, fontBig, brush1, new Rectangle(0, 0, totalWidthBig, totalHeightBig), format);
-                    brush1.Dispose();
-                    brush2.Dispose();
+                    graphicsBig.DrawString(strText, fontBig, fontBrush, new Rectangle(0, 0, totalWidthBig, totalHeightBig), format);
+                    fontBrush.Dispose();
+                    backBrush.Dispose();
                 }
 
                 using (Graphics graphics = Graphics.FromImage(OutBmp))

@@ -17,7 +17,7 @@ namespace PDFwatermarkMethod
         public static int Main(string[] args)
         {
             Document pdfFile = null;
-            FileStream fs1 = null;
+            FileStream sharedStream = null;
             try
             {
                 License();
@@ -41,7 +41,7 @@ namespace PDFwatermarkMethod
                 // be written to.
                 if (pdfPath == PdfResultPath)
                 {
-                    fs1 = new FileStream(pdfPath, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
+                    sharedStream = new FileStream(pdfPath, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
                 }
                 // A watermark type other than "1" or "2" skips both branches, saves nothing and
                 // exits with -1.
@@ -64,9 +64,9 @@ namespace PDFwatermarkMethod
                     string hidDocWatermarkAlpha = args.Length >= 11 ? args[10] : "50";
                     string hidDocWatermarkRotate = args.Length >= 12 ? args[11] : "45";
 
-                    if (fs1 != null)
+                    if (sharedStream != null)
                     {
-                        pdfFile = new Document(fs1, pdfPass);
+                        pdfFile = new Document(sharedStream, pdfPass);
                     }
                     else
                     {
@@ -77,11 +77,11 @@ namespace PDFwatermarkMethod
                     addPdfWaterText(pdfFile, pageRange, hidDocWatermarkText, hidDocWatermarkFontFamily, hidDocWatermarkFontSize, hidDocWatermarkColor, hidDocWatermarkPos, hidDocWatermarkAlpha, hidDocWatermarkRotate);
                     // A document loaded from the shared stream is saved back into that stream
                     // before it is closed; any other is saved to the output path.
-                    if (fs1 != null)
+                    if (sharedStream != null)
                     {
                         pdfFile.Save();
-                        fs1.Close();
-                        fs1.Dispose();
+                        sharedStream.Close();
+                        sharedStream.Dispose();
                     }
                     else
                         pdfFile.Save(PdfResultPath);
@@ -102,9 +102,9 @@ namespace PDFwatermarkMethod
                     string hidDocWatermarkRotate = args.Length >= 9 ? args[8] : "0";
                     string hidDocWatermarkScale = args.Length >= 10 ? args[9] : "80";
                     string isHiddenDocWatermarkFix = args.Length >= 11 ? args[10] : "1";
-                    if (fs1 != null)
+                    if (sharedStream != null)
                     {
-                        pdfFile = new Document(fs1, pdfPass);
+                        pdfFile = new Document(sharedStream, pdfPass);
                     }
                     else
                     {
@@ -112,11 +112,11 @@ namespace PDFwatermarkMethod
                     }
                     // As in the text branch, the fourth argument is what selects the pages.
                     addPdfWaterImage(pdfFile, pageRange, hidDocWatermarkFilePath, hidDocWatermarkPos, hidDocWatermarkAlpha, hidDocWatermarkRotate, hidDocWatermarkScale, isHiddenDocWatermarkFix);
-                    if (fs1 != null)
+                    if (sharedStream != null)
                     {
                         pdfFile.Save();
-                        fs1.Close();
-                        fs1.Dispose();
+                        sharedStream.Close();
+                        sharedStream.Dispose();
                     }
                     else
                         pdfFile.Save(PdfResultPath);
@@ -131,10 +131,10 @@ namespace PDFwatermarkMethod
             {
                 // The stream may already be closed here and again in finally; closing a FileStream
                 // more than once has no further effect.
-                if(fs1 != null)
+                if(sharedStream != null)
                 {
-                    fs1.Close();
-                    fs1.Dispose();
+                    sharedStream.Close();
+                    sharedStream.Dispose();
                 }
                 Console.WriteLine("saveeee" + err + "-----");
                 Program.intResult = -1;
@@ -148,10 +148,10 @@ namespace PDFwatermarkMethod
                     pdfFile.FreeMemory();
                     pdfFile.Dispose();
                 }
-                if (fs1 != null)
+                if (sharedStream != null)
                 {
-                    fs1.Close();
-                    fs1.Dispose();
+                    sharedStream.Close();
+                    sharedStream.Dispose();
                 }
             }
 

@@ -471,8 +471,8 @@ namespace PDFGetPage
                                 keyAndValue = arrKeyValueComment[0];
                             }
                             string[] arrKeyValue = keyAndValue.Split('=');
-                            string key2 = arrKeyValue[0];
-                            if (key.ToLower().Trim() == key2.ToLower().Trim())
+                            string lineKey = arrKeyValue[0];
+                            if (key.ToLower().Trim() == lineKey.ToLower().Trim())
                             {
                                 isKeyExist = true;
                                 strNewValueContent.AppendLine(string.Format("{0}={1}{2}", key, value, (string.IsNullOrEmpty(comment) ? ("") : (";" + comment))));
@@ -517,8 +517,8 @@ namespace PDFGetPage
                                 keyAndValue = arrKeyValueComment[0];
                             }
                             string[] arrKeyValue = keyAndValue.Split('=');
-                            string key2 = arrKeyValue[0];
-                            if (key.ToLower().Trim() == key2.ToLower().Trim())
+                            string lineKey = arrKeyValue[0];
+                            if (key.ToLower().Trim() == lineKey.ToLower().Trim())
                             {
                                 isKeyExist = true;
                                 strNewValueContent.AppendLine(string.Format("{0}={1}{2}", key, value, (string.IsNullOrEmpty(comment) ? ("") : (";" + comment))));
@@ -672,24 +672,24 @@ namespace PDFGetPage
                             xlsxbk.Worksheets.Add();
                             oldWs = xlsxbk.Worksheets[0];
                         }
-                        Aspose.Cells.Range range1 = tempB.Worksheets[index].Cells.MaxDisplayRange;
-                        Aspose.Cells.Range range2 = oldWs.Cells.CreateRange(range1.FirstRow + row, range1.FirstColumn, range1.RowCount, range1.ColumnCount);
+                        Aspose.Cells.Range sourceRange = tempB.Worksheets[index].Cells.MaxDisplayRange;
+                        Aspose.Cells.Range targetRange = oldWs.Cells.CreateRange(sourceRange.FirstRow + row, sourceRange.FirstColumn, sourceRange.RowCount, sourceRange.ColumnCount);
                         PasteOptions pasteOptions = new PasteOptions();
                         pasteOptions.PasteType = PasteType.All;
                         pasteOptions.SkipBlanks = true;
                         pasteOptions.OnlyVisibleCells = true;
                         //excel行高列宽有上限，汇总pdf页面较多情况下超过会报错
-                        if (range1.ColumnWidth > 255d)
-                            range1.ColumnWidth = 255d;
-                        if (range1.RowHeight > 408d)
-                            range1.RowHeight = 408d;
+                        if (sourceRange.ColumnWidth > 255d)
+                            sourceRange.ColumnWidth = 255d;
+                        if (sourceRange.RowHeight > 408d)
+                            sourceRange.RowHeight = 408d;
 
                         // Rounding up keeps the sizes whole and never makes them smaller than the
                         // source.
-                        range1.ColumnWidth = Math.Ceiling(range1.ColumnWidth);//往大了匹配
-                        range1.RowHeight = Math.Ceiling(range1.RowHeight);//往大了匹配
-                        range2.Copy(range1, pasteOptions);    // 一般情况下性能消耗较大    Copy 单元格 拷贝行列间距
-                        row += range1.RowCount;
+                        sourceRange.ColumnWidth = Math.Ceiling(sourceRange.ColumnWidth);//往大了匹配
+                        sourceRange.RowHeight = Math.Ceiling(sourceRange.RowHeight);//往大了匹配
+                        targetRange.Copy(sourceRange, pasteOptions);    // 一般情况下性能消耗较大    Copy 单元格 拷贝行列间距
+                        row += sourceRange.RowCount;
                     }
                     else
                     {
@@ -818,16 +818,16 @@ namespace PDFGetPage
                 excelFile.Worksheets[0].Cells.SetColumnWidthPixel(0, nMaxColWidth);
             }
         }
-        private static void copyFileCMD(string path1, string path2)
+        private static void copyFileCMD(string source, string dest)
         {
             try
             {
-                string targetFolder = Path.GetDirectoryName(path2);
+                string targetFolder = Path.GetDirectoryName(dest);
                 if (!string.IsNullOrEmpty(targetFolder) && !Directory.Exists(targetFolder))
                 {
                     Directory.CreateDirectory(targetFolder);
                 }
-                File.Copy(path1, path2, true);
+                File.Copy(source, dest, true);
             }
             catch { }
         }
@@ -1240,10 +1240,10 @@ namespace PDFGetPage
                             endPage = temp;
                         }
 
-                        for (int page1 = startPage; page1 <= endPage; page1++)
+                        for (int rangePage = startPage; rangePage <= endPage; rangePage++)
                         {
-                            if (page1 > 0 && (page1 <= count || count == -1))
-                                if (!pageList.Contains(page1)) pageList.Add(page1);
+                            if (rangePage > 0 && (rangePage <= count || count == -1))
+                                if (!pageList.Contains(rangePage)) pageList.Add(rangePage);
                         }
 
                     }
